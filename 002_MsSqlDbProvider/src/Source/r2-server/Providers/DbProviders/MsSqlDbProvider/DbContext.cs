@@ -98,7 +98,7 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
             var json = GetJson(connection, sql, instructionType, parameters);
 
             if (!String.IsNullOrEmpty(json.Data))
-                return JsonSerializer.Deserialize<T>(json.Data);
+                return JsonSerializer.Deserialize<List<T>>(json.Data)[0];
 
             return default(T);
         }

@@ -42,9 +42,8 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
 
         public void SetPagging(StringBuilder select, int max, int offset) {
             if ((0 < max)) {
-                select.AppendFormat(" limit {0} rows", max);
-                if ((0 < offset))
-                    select.AppendFormat(" fetch {0} rows only", offset);
+                select.AppendFormat(" offset {0} rows", offset);
+                select.AppendFormat(" fetch next {0} rows only", max);
             }
         }
 
