@@ -9,7 +9,6 @@ using Ellano.Platform.Themes.Entities;
 using Ellano.Platform.Themes.Infos;
 using System.IO;
 using Ellano.Helpers.FileHelper;
-using Ellano.Platform.Common.Utilities.CustomException;
 
 
 namespace Ellano.Platform.Themes.Managers
