@@ -28,8 +28,8 @@ namespace Ellano.Tests
             }).Build();
             Run(common, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "common.sql")));
             var tenantSql = Path.Combine(AppContext.BaseDirectory, "db", "tenant.sql");
-            if (File.Exists(tenantSql))
-                Run(TenantDb, File.ReadAllText(tenantSql));
+            Run(TenantDb, File.ReadAllText(tenantSql));
+            Run(TenantDb, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "platform.sql")));
             AdminToken = new AppIdentity("admin", 1) { UserId = 1 }.Encrypt();
             Run(common, "insert into EllanoCommon_Tenants (AssignedTenantId, TenantName, RDbConStr, ADbConStr, NsDbConStr, AdminAuthToken) values "
                 + "('1', 'one', '" + TenantDb + "', '" + TenantDb + "', '" + TenantDb + "', '" + AdminToken + "'), "
@@ -39,6 +39,15 @@ namespace Ellano.Tests
         public static AppIdentity Identity(long tenantId = 1)
         {
             return new AppIdentity("user" + tenantId, tenantId) { UserId = 7 };
+        }
+
+        public static long Scalar(string sql)
+        {
+            using (var connection = new SqlConnection(TenantDb))
+            {
+                connection.Open();
+                return System.Convert.ToInt64(new SqlCommand(sql, connection).ExecuteScalar());
+            }
         }
 
         public static void Run(string connectionString, string sql)

@@ -1,7 +1,5 @@
 using Ellano.Core.Helpers;
 using Ellano.Data;
-using Ellano.Data.Dynamic;
-using Ellano.Data.Sql.Expressions;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -10,11 +8,8 @@ using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading;
 using Ellano.Platform.Apps.Managers;
-using Ellano.Platform.Membership;
 using Ellano.Dependency;
 using Ellano.Platform.Analytics.Managers;
-using Ellano.Platform.Common.Managers;
-using Ellano.Platform.Core.Managers;
 using Ellano.Platform.Data;
 using Ellano.Platform.DataSources.Attributes;
 using Ellano.Platform.DataSources.Entities;
@@ -25,31 +20,17 @@ using Ellano.Platform.DataSources.Infos;
 using Ellano.Platform.Forms.Managers;
 
 using Ellano.Platform.Managers;
-using Ellano.Security.Cryptography;
 using Ellano.Security.Principal;
-using Ellano.Platform.Common.Entities;
-using Ellano.Platform.Common.Infos;
-using Ellano.Platform.DataApis.Settings;
 
-using Ellano.Platform.Common.Base;
-using Ellano.Platform.DataSources.Maps;
-using Ellano.Platform.DataSources.Settings;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using Ellano.Data.Ado;
 using Ellano.Data.Enums;
 using Ellano.Data.Expressions;
 using Exp = Ellano.Data.Expressions.Exp;
 using Sql = Ellano.Data.Sql;
-using Ellano.Data.Settings;
 using Ellano.Platform.DataSources.Managers;
 using Ellano.Data.Sorting;
 using System.Linq;
-using Ellano.Network.Services;
-using Ellano.Platform.Common;
-using Ellano.Extensions;
-using Ellano.Platform.Objects;
-using Ellano.Platform.Web.Enums;
 using System.Net.Http.Json;
 
 namespace Ellano.Platform.DataSources.Managers
@@ -68,7 +49,7 @@ namespace Ellano.Platform.DataSources.Managers
         #endregion
 
         #region CheckInfo > Temp
-        private static List<DataApiOptions> DataApiList = new List<DataApiOptions>(); public string checkInfos()
+        private static List<Infos.DataApiOptions> DataApiList = new List<Infos.DataApiOptions>(); public string checkInfos()
         {
             var _reflectionHelper = DependencyConfig.Resolve<IReflectionHelper>();
             var lstInfos = _reflectionHelper.FindClassesOfType(typeof(IInfo), false);

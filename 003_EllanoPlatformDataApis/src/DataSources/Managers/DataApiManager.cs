@@ -3,18 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
-using Ellano.Platform.Caching;
-using Ellano.Platform.Common.Caching;
 using Ellano.Platform.Data;
-using Ellano.Platform.Data.Parsers;
 using Ellano.Platform.DataSources.Attributes;
-using Ellano.Platform.DataSources.Exceptions;
 using Ellano.Platform.DataSources.Infos;
 using Ellano.Platform.DataSources.Requests;
-using Ellano.Platform.DataSources.Responses;
-using Ellano.Platform.DataSources.Structs;
 using Ellano.Platform.Managers;
-using Ellano.Platform.Objects;
 
 namespace Ellano.Platform.DataSources.Managers
 {
@@ -432,7 +425,7 @@ namespace Ellano.Platform.DataSources.Managers
             }
             else errors.Add(Manager + " - Not Found");
 
-            DataApiList = new List<DataApiOptions>();
+            DataApiList = new List<Infos.DataApiOptions>();
 
             return errors.Count == 0 ? ActionResponse.CreateSuccessResponse("Refreshed") : ActionResponse.CreateErrorResponse("Refreshed", errors);
         }

@@ -9,12 +9,8 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Text.Json;
 using Ellano.Platform.Data;
-using Ellano.Platform.DataSources.Handlers;
 using Ellano.Platform.DataSources.Infos;
-using Ellano.Platform.DataSources.Proxies;
-using Ellano.Platform.DataSources.Responses;
 using Ellano.Platform.Managers;
-using Ellano.Platform.Objects;
 
 namespace Ellano.Platform.DataSources.Managers
 {

@@ -4,55 +4,27 @@ using Ellano.Data.Expressions;
 using Ellano.Data.Sorting;
 using Ellano.Data.Enums;
 using Ellano.Dependency;
-using Ellano.Platform.Analytics.Entities;
 using Ellano.Platform.Analytics.Enums;
 using Ellano.Platform.Analytics.Infos;
 using Ellano.Platform.Analytics.Managers;
 using Ellano.Platform.Analytics.Providers;
-using Ellano.Platform.Apps.Entities;
 using Ellano.Platform.Apps.Enums;
 using Ellano.Platform.Apps.Infos;
 using Ellano.Platform.Apps.Managers;
 using Ellano.Platform.Apps.Providers;
-using Ellano.Platform.Auth.Entities;
-using Ellano.Platform.Auth.Providers;
-using Ellano.Platform.Core.Compression;
-using Ellano.Platform.Core.Infos;
-using Ellano.Platform.Core.MultiTenant.Databases;
-using Ellano.Platform.Core.Security;
-using Ellano.Platform.Core.Services;
 using Ellano.Platform.Data;
-using Ellano.Platform.Data.Entities;
-using Ellano.Platform.Data.Enums;
-using Ellano.Platform.Data.Infos;
-using Ellano.Platform.Data.Managers;
-using Ellano.Platform.Data.Mappers;
-using Ellano.Platform.Data.Providers;
 using Ellano.Platform.DataSources.Managers;
 using Ellano.Platform.DataSources.Attributes;
 using Ellano.Platform.DataSources.Entities;
 using Ellano.Platform.DataSources.Enums;
 using Ellano.Platform.DataSources.Infos;
 using Ellano.Platform.DataSources.Requests;
-using RequestMetadata = Ellano.Platform.DataSources.Requests.RequestMetadata;
-using Ellano.Platform.DataSources.Resources.DataApis.Loader;
 using Ellano.Platform.DataSources.Providers;
-using Ellano.Platform.DataSources.Utils;
-using Ellano.Platform.Forms.Entities;
-using Ellano.Platform.Forms.Enums;
 using Ellano.Platform.Forms.Infos;
 using Ellano.Platform.Forms.Managers;
 using Ellano.Platform.Forms.Providers;
 using Ellano.Platform.Keys;
-using Ellano.Platform.Membership;
-using Ellano.Platform.Membership.Authorization;
-using Ellano.Platform.Membership.Managers;
-using Ellano.Platform.Membership.Providers;
-using Ellano.Platform.Tenants.Managers;
-using Ellano.Scripts.Utils;
 using Ellano.Security;
-using Ellano.Security.Encryption;
-using Ellano.Security.Encryption.Utils;
 using Ellano.Security.Principal;
 using System;
 using System.Linq;
@@ -122,7 +94,7 @@ namespace Ellano.Platform.DataSources.Managers
 		UniqueName="ellano_platform_dataapis_resetstaticvariable")]
         public  ActionResponse ResetStaticVariable(ActionRequest request)
         {
-            DataApiList=new List<DataApiOptions>();
+            DataApiList=new List<Infos.DataApiOptions>();
             return ActionResponse.CreateSuccessResponse("Success");
         }
 

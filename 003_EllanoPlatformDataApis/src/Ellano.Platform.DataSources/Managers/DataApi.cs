@@ -5,14 +5,11 @@ using System.Linq;
 using Ellano.Core;
 using Ellano.Platform.Data;
 using Ellano.Platform.Managers;
-using Ellano.Platform.Objects;
 using System.Text.Json;
 using Ellano.Data.Sql;
 using Ellano.Data.Expressions;
 using Ellano.Platform.DataSources.Attributes;
 using Ellano.Core.Helpers.AutoComplete;
-using Ellano.Platform.Managers.Log;
-using Ellano.Core.Service;
 using Ellano.Core.Helpers;
 using Ellano.Platform.DataSources.Infos;
 

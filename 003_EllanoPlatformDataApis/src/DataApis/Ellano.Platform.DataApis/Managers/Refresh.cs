@@ -10,7 +10,6 @@ using Ellano.Platform.DataSources.Attributes;
 using Ellano.Core.Helpers;
 using Ellano.Platform.DataSources;
 using Ellano.Platform.DataSources.Managers;
-using Ellano.Core.Extension;
 
 namespace Ellano.Platform.Forms.Managers
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ellano.Platform.Apps.Enums;
 using Ellano.Platform.Apps.Providers;
 using Ellano.Platform.Data;
-using Ellano.Platform.Data.Enums;
 using Ellano.Platform.DataSources.Resources;
 using Ellano.Platform.Navigation.Enums;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Ellano.Platform.Data;
-using Ellano.Platform.Objects;
 
 
 namespace Ellano.Platform.DataSources.Entities

@@ -20,7 +20,7 @@ namespace Ellano.Platform.DataSources.Providers.WidgetProviders
         public UniqueKey ReportUniqueId => Reports.DataApiReport;
         public string Parameter => "dataapiid:=:dataapiid:1";
         public string LinkUrl => "";
-        public List<UniqueKey> AppProviders => new List<UniqueKey>() { Apps.DataApi };
+        public List<UniqueKey> AppProviders => new List<UniqueKey>() { Resources.Apps.DataApi };
 
         public List<DetailWidgetProperty> DetailWidgetProperties()
         {

@@ -20,7 +20,7 @@ namespace Ellano.Platform.DataSources.Providers.WidgetProviders
         public UniqueKey ReportUniqueId => Reports.DataListDetails;
         public string Parameter => "DataListId:=:DataListId:1";
         public string LinkUrl => "";
-        public List<UniqueKey> AppProviders => new List<UniqueKey>() { Apps.DataLists };
+        public List<UniqueKey> AppProviders => new List<UniqueKey>() { Resources.Apps.DataLists };
 
         public List<DetailWidgetProperty> DetailWidgetProperties()
         {

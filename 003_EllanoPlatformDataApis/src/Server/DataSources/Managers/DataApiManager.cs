@@ -1,7 +1,5 @@
 using System.Text.Json;
 using Ellano.Platform.Managers;
-using Ellano.Platform.Resources;
-using Ellano.Platform.Exceptions;
 
 namespace Ellano.Platform.DataSources.Managers
 {

@@ -10,7 +10,6 @@ using Ellano.Platform.DataSources.Infos;
 using Ellano.Platform.DataSources.Requests;
 using Ellano.Platform.DataSources.Attributes;
 using Ellano.Platform.Managers;
-using Ellano.Platform.Objects;
 
 namespace Ellano.Platform.DataSources.Managers
 {
@@ -170,7 +169,7 @@ namespace Ellano.Platform.DataSources.Managers
             }
             else
                 failedMethods.Add(Manager + " - Not Found");
-            DataApiList = new List<DataApiOptions>();
+            DataApiList = new List<Infos.DataApiOptions>();
 
 
             if (failedMethods.Count == 0)

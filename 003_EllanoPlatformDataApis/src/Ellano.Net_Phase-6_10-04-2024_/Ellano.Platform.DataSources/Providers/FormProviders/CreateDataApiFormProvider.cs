@@ -14,7 +14,7 @@ namespace Ellano.Platform.DataSources.Providers.FormProviders
 
         public string FormName { get { return "Create DataApi"; } }
 
-        public UniqueKey UniqueKey { get { return Forms.CreateDataApi; } }
+        public UniqueKey UniqueKey { get { return Resources.Forms.CreateDataApi; } }
 
         public string DocTypeUniqueKey { get { return "Ellano.Platform.DataSources.Entities.DataApiEntity"; } }
 

@@ -14,7 +14,7 @@ namespace Ellano.Platform.DataSources.Providers.FormProviders
 
         public string FormName { get { return "Create DataList"; } }
 
-        public UniqueKey UniqueKey { get { return Forms.CreateDataList; } }
+        public UniqueKey UniqueKey { get { return Resources.Forms.CreateDataList; } }
 
         public string DocTypeUniqueKey { get { return "Galmelio.Platform.DataSources.Entities.DataListEntity"; } }
 

@@ -5,7 +5,6 @@ using Ellano.Platform.Analytics.Requests;
 using Ellano.Platform.DataSources.Enums;
 using Ellano.Platform.DataSources.Resources;
 using Ellano.Platform.Keys;
-using Ellano.Platform.UIHints.Enums;
 
 namespace Ellano.Platform.DataSources.Providers.ReportProviders
 {
@@ -39,7 +38,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "RemotePkId", DataType = DataType.Text, SortIndex = 1 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "RequestType", DataType = DataType.Text, SortIndex = 2 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "Status", DataType = DataType.Number, SortIndex = 3 });
-                ReportColumns.Add(new ReportColumn() { ReportColumnName = "createddate", DataType = DataType.DateTime, SortIndex = 4, ColumnFormat = "dd/mm/yyyy hh:mm:ss", SortType = Data.Enums.SortOrder.Descending.ToString() });
+                ReportColumns.Add(new ReportColumn() { ReportColumnName = "createddate", DataType = DataType.DateTime, SortIndex = 4, ColumnFormat = "dd/mm/yyyy hh:mm:ss", SortType = Ellano.Data.Enums.SortOrder.Descending.ToString() });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "ResponseObject", DataType = DataType.Text, SortIndex = 5 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "ExceptionMessage", DisplayText = "ExceptionMessage", DataType = DataType.Text, SortIndex = 6 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "RequestUrl", DataType = DataType.Text, SortIndex = 7 });

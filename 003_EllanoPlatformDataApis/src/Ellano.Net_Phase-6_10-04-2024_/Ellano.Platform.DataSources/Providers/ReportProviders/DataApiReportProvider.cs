@@ -29,7 +29,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
             get
             {
                 var ReportColumns = new List<ReportColumn>();
-                ReportColumns.Add(new ReportColumn() { ReportColumnName = "dataapiid", SortType = Data.Enums.SortOrder.Descending.ToString(), DataType = DataType.Decimal, SortIndex = 0, IsPrimaryKey = true });
+                ReportColumns.Add(new ReportColumn() { ReportColumnName = "dataapiid", SortType = Ellano.Data.Enums.SortOrder.Descending.ToString(), DataType = DataType.Decimal, SortIndex = 0, IsPrimaryKey = true });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "apiname", DataType = DataType.Text, SortIndex = 1 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "packagename", DataType = DataType.Text, SortIndex = 2 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "appname", DataType = DataType.Text, SortIndex = 3 });

@@ -14,6 +14,7 @@ using Ellano.Platform.Analytics.Managers;
 using System.Dynamic;
 using Ellano.Security.Principal;
 using Ellano.Platform.DataSources.Infos;
+using Ellano.Platform.DataSources.Enums;
 
 namespace Ellano.Platform.DataSources.Managers
 {
@@ -26,7 +27,7 @@ namespace Ellano.Platform.DataSources.Managers
             var isTransaction = false;
             var isReturn = options.IsIntegration;
             if (isReturn) isCustomLog = true;
-            var log = new DataApiLog
+            var log = new Requests.DataApiLog
             {
                 RequestUrl = options.RequestUrl,
                 RequestObject = options.Data != null ? JsonSerializer.Serialize(options.Data) : options.ListData != null ? JsonSerializer.Serialize(options.ListData) : null,

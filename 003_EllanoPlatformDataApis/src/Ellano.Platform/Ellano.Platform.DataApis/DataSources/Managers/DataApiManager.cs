@@ -40,7 +40,7 @@ namespace Ellano.Platform.DataSources.Managers
             {
                 Identity = request.Identity
             };
-            DataApiLog dataApiLog = new DataApiLog
+            Requests.DataApiLog dataApiLog = new Requests.DataApiLog
             {
                 RequestUrl = options.RequestUrl,
                 RefId = options.RefId,
@@ -117,7 +117,7 @@ namespace Ellano.Platform.DataSources.Managers
                 else
                 {
                     IDictionary<string, object> getDataApiParameter = options.Parameters;
-                    SelectResponse<DataApi> dataApi = new SelectResponse<DataApi>();
+                    SelectResponse<Infos.DataApi> dataApi = new SelectResponse<Infos.DataApi>();
                     if (options.DataApiId != 0L)
                     {
                         dataApi = GetDataApi(selectRequest, options.DataApiId);
@@ -247,7 +247,7 @@ namespace Ellano.Platform.DataSources.Managers
                             options.ReturnType = "JSONarray";
                         }
 
-                        SelectResponse<Report> selectReportResponse = reportManager.GetReport(selectRequest, reportViewer.ReportId);
+                        SelectResponse<Analytics.Infos.Report> selectReportResponse = reportManager.GetReport(selectRequest, reportViewer.ReportId);
                         if (selectReportResponse.Result.DataSourceId == 2)
                         {
                             dynamic selectReportDataResponse = reportManager.GetTableData(getDataApiRequest, reportViewer);
