@@ -136,7 +136,7 @@ namespace Ellano.Platform.Forms.Managers
         }
 
         [ActionMethod(ApiName = "Save Dyn Form", PackageName = "ellano", AppName = "platform", ModuleName = "forms", MethodName = "savedynform",
-            Description = "To save a form's data row", UniqueName = "ellano_platform_forms_savedynform", HasIdValue = true)]
+            Description = "To save a form's data row", UniqueName = "ellano_platform_forms_savedynform", HasIdValue = true, EnableLog = true)]
         public ActionResponse<long> SaveDynForm(ActionRequest request, long FormId, ExpandoObject data)
         {
             var form = GetForm(SelectRequest.FromRequest(request), FormId).Result;
