@@ -805,6 +805,7 @@ namespace Ellano.Platform.DataSources.Managers
                                     DataListConditionId = condition.DataListConditionId,
                                     DataListId = condition.DataListId,
                                     DataListConditionGroupId = response.Result.__Id,
+                                    DocPropertyId = condition.DocPropertyId,
                                     ConditionType = (int)(ConditionType)Enum.Parse(typeof(ConditionType), condition.ConditionType, true),
                                     ConditionValue = condition.ConditionValue,
                                     RelationalOperatorType = (int)(RelationalOperatorType)Enum.Parse(typeof(RelationalOperatorType), condition.RelationalOperatorType, true)

@@ -23,7 +23,7 @@ namespace Ellano.Platform.DataSources.Requests
         public string FlatTableName { get; set; }
         public bool IsFlatTable { get; set; }
         public bool Scheduler { get; set; }
-        public Query QueryRequest { get; set; }
+        public Query QueryRequest { get; set; } = new Query();
     }
 
     public class Query : BaseRequest
