@@ -151,7 +151,7 @@ namespace Ellano.Tests
             Assert.Equal(ResponseStatus.Error, manager.Delete(Action(), new DeleteApiOptions { TableName = "MaintenanceRows", PkColumn = "Id", DataType = "Int64", Id = "x" }).Status);
         }
 
-        private class SqlValue
+        internal class SqlValue
         {
             public SqlValue(string sql)
             {

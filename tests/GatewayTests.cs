@@ -141,8 +141,13 @@ namespace Ellano.Tests
             var changed = manager.Set(Action(), Set("themes", "savedisplaymode", new { DisplayModeId = mode.GetProperty("DisplayModeId").GetInt64(), DisplayModeName = "Gateway Mode 2" }));
             Assert.Equal("Gateway Mode 2", Json((string)changed.Result).GetProperty("DisplayModeName").GetString());
 
-            var rerun = manager.Set(Action(), Set("dataapis", "executefailedapiqueue", new { id = "no-such-queue-item" }));
-            Assert.Equal(ResponseStatus.Error, rerun.Status);
+            manager.SaveApiQueue(Action(), new ApiQueue { RemotePkId = "plain-values", ApiStatusId = 4, RequestObject = JsonSerializer.Serialize(Set("themes", "savedisplaymode", new { DisplayModeName = "Plain Values" })) });
+            var queueId = new DataApiOperationsTests.SqlValue("select ApiQueueId from EllanoIntegrations_ApiQueueItems where RemotePkId = 'plain-values'").Text;
+            var plain = Set("dataapis", "executefailedapiqueue");
+            plain.Parameters = new Dictionary<string, object> { ["id"] = queueId };
+            var rerun = manager.Set(Action(), plain);
+            Assert.True(rerun.Status == ResponseStatus.Success, rerun.Message);
+            Assert.Equal(3L, TestDb.Scalar("select ApiStatusId from EllanoIntegrations_ApiQueueItems where RemotePkId = 'plain-values'"));
 
             var xml = System.IO.Path.Combine(TestDb.Folder, "upload.xml");
             var export = manager.Export(Select(), manager.GetDataApi(Select(), "ellano_platform_dataapis_getmanagers").Result.DataApiId).Result;
