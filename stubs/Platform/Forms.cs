@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Text.Json;
-using Ellano.Data;
-using Ellano.Data.Enums;
 using Ellano.Data.Expressions;
 using Ellano.Data.Sql;
 using Ellano.Platform.Data;
@@ -146,19 +144,12 @@ namespace Ellano.Platform.Forms.Managers
             object id;
             values.TryGetValue(form.PrimaryKeyColumn, out id);
             values.Remove(form.PrimaryKeyColumn);
-            var parameters = values.Select((v, i) => new Parameter("v" + i, v.Value)).ToList();
-            var connection = _repository.Connection(request);
             if (id != null && Convert.ToInt64(id) != 0)
             {
-                parameters.Add(new Parameter("id", id));
-                var sql = "update " + form.TableName + " set " + string.Join(", ", values.Keys.Select((k, i) => "[" + k + "]=@v" + i)) + " where [" + form.PrimaryKeyColumn + "]=@id";
-                Repository.DbContext.Execute(connection, sql, InstructionType.Text, parameters);
+                _repository.Update(request, form.TableName, form.PrimaryKeyColumn, id, values);
                 return ActionResponse<long>.CreateSuccessResponse("Form data saved", Convert.ToInt64(id));
             }
-            var insert = "insert into " + form.TableName + " (" + string.Join(", ", values.Keys.Select(k => "[" + k + "]")) + ") values ("
-                + string.Join(", ", parameters.Select(p => "@" + p.Name)) + ")"
-                + Repository.DbContext.Dialect.GetIdentityQuery.Replace("{{pkcolumn}}", form.PrimaryKeyColumn).Replace("{{tablename}}", form.TableName);
-            return ActionResponse<long>.CreateSuccessResponse("Form data saved", Repository.DbContext.ExecuteScalar<long>(connection, insert, InstructionType.Text, parameters));
+            return ActionResponse<long>.CreateSuccessResponse("Form data saved", _repository.Insert(request, form.TableName, form.PrimaryKeyColumn, values));
         }
     }
 

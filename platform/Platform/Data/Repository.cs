@@ -84,18 +84,15 @@ namespace Ellano.Platform.Data
                     {
                         if (string.IsNullOrEmpty((string)id)) id = Guid.NewGuid().ToString();
                         values[pk] = id;
-                        Insert(request, entity, values);
+                        Insert(request, Table(entity), null, values);
                     }
                     else if (Convert.ToInt64(id) != 0)
                     {
                         values[pk] = id;
-                        Insert(request, entity, values);
+                        Insert(request, Table(entity), null, values);
                     }
                     else
-                    {
-                        var sql = Insert(request, entity, values, DbContext.Dialect.GetIdentityQuery.Replace("{{pkcolumn}}", pk).Replace("{{tablename}}", Table(entity)));
-                        id = DbContext.ExecuteScalar<long>(Connection(request), sql, InstructionType.Text, Parameters(values));
-                    }
+                        id = Insert(request, Table(entity), pk, values);
                     SetKey(entity, id);
                     entity.__IsNewEntity = false;
                 }
@@ -106,10 +103,7 @@ namespace Ellano.Platform.Data
                     values["lastupdatedby"] = request.Identity.UserId;
                     values["lastupdateddate"] = now;
                     var id = idProperty.GetValue(entity);
-                    var sql = "update " + Table(entity) + " set " + string.Join(", ", values.Keys.Select(c => "[" + c + "]=@" + c)) + " where [" + pk + "]=@__id";
-                    var parameters = Parameters(values);
-                    parameters.Add(new Parameter("__id", id));
-                    if (DbContext.Execute(Connection(request), sql, InstructionType.Text, parameters) == 0)
+                    if (Update(request, Table(entity), pk, id, values) == 0)
                         return ActionResponse<T>.CreateErrorResponse("404", "No " + Table(entity) + " row with " + pk + " " + id);
                     SetKey(entity, id);
                 }
@@ -147,14 +141,22 @@ namespace Ellano.Platform.Data
             return ActionResponse.CreateSuccessResponse(name + " executed");
         }
 
-        private string Insert(ActionRequest request, BaseEntity entity, Dictionary<string, object> values, string identityQuery = null)
+        public long Insert(ActionRequest request, string table, string identityColumn, Dictionary<string, object> values)
         {
-            var sql = "insert into " + Table(entity) + " (" + string.Join(", ", values.Keys.Select(c => "[" + c + "]")) + ") values ("
+            var sql = "insert into " + table + " (" + string.Join(", ", values.Keys.Select(c => "[" + c + "]")) + ") values ("
                 + string.Join(", ", values.Keys.Select(c => "@" + c)) + ")";
-            if (identityQuery != null)
-                return sql + identityQuery;
-            DbContext.Execute(Connection(request), sql, InstructionType.Text, Parameters(values));
-            return sql;
+            if (identityColumn == null)
+                return DbContext.Execute(Connection(request), sql, InstructionType.Text, Parameters(values));
+            sql += DbContext.Dialect.GetIdentityQuery.Replace("{{pkcolumn}}", identityColumn).Replace("{{tablename}}", table);
+            return DbContext.ExecuteScalar<long>(Connection(request), sql, InstructionType.Text, Parameters(values));
+        }
+
+        public int Update(ActionRequest request, string table, string pk, object id, Dictionary<string, object> values)
+        {
+            var sql = "update " + table + " set " + string.Join(", ", values.Keys.Select(c => "[" + c + "]=@" + c)) + " where [" + pk + "]=@__id";
+            var parameters = Parameters(values);
+            parameters.Add(new Parameter("__id", id));
+            return DbContext.Execute(Connection(request), sql, InstructionType.Text, parameters);
         }
 
         private static List<Parameter> Parameters(Dictionary<string, object> values)

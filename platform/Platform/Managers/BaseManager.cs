@@ -23,12 +23,12 @@ namespace Ellano.Platform.Managers
         {
             var dialect = Repository.DbContext.Dialect;
             var info = new T().GetQuery();
-            var select = new Select("(" + info.ToString(dialect) + ") t").Where(request.Filter()).OrderBy(request.Sort)
-                .SetFirstResult(request.Offset).SetMaxResults(request.MaxResults);
-            var parameters = info.Parameters().Concat(select.Parameters()).ToList();
-            var connection = _repository.Connection(request);
+            var from = "(" + info.ToString(dialect) + ") t";
             var filter = request.Filter();
             request.Filter(null);
+            var select = new Select(from).Where(filter).OrderBy(request.Sort).SetFirstResult(request.Offset).SetMaxResults(request.MaxResults);
+            var parameters = info.Parameters().Concat(select.Parameters()).ToList();
+            var connection = _repository.Connection(request);
             var table = Repository.DbContext.GetTable(connection, select.ToString(dialect), InstructionType.Query, parameters);
             if (table == null)
                 return SelectResponse<List<T>>.CreateErrorResponse("417", typeof(T).Name + " query failed");
@@ -36,7 +36,7 @@ namespace Ellano.Platform.Managers
             long total = result.Count;
             if (request.MaxResults > 0)
             {
-                var count = new Select("(" + info.ToString(dialect) + ") t").Columns("count(*)").Where(filter);
+                var count = new Select(from).Columns("count(*)").Where(filter);
                 total = Repository.DbContext.ExecuteScalar<long>(connection, count.ToString(dialect), InstructionType.Query, parameters);
             }
             return new SelectResponse<List<T>> { Code = "0", Result = result, TotalRecords = total };
