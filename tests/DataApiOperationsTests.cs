@@ -32,7 +32,9 @@ namespace Ellano.Tests
         {
             manager.DeleteApiQueue(Action());
             TestDb.Run(TestDb.TenantDb, "delete from EllanoIntegrations_ApiQueueItems");
-            Assert.Equal(ResponseStatus.Success, manager.SaveApiQueue(Action(), Queued(Set("themes", "savedisplaymode", new { DisplayModeName = "Queued Mode" }))).Status);
+            var otherUser = Action();
+            otherUser.Identity.UserId = 9;
+            Assert.Equal(ResponseStatus.Success, manager.SaveApiQueue(otherUser, Queued(Set("themes", "savedisplaymode", new { DisplayModeName = "Queued Mode" }))).Status);
             manager.SaveApiQueue(Action(), Queued(Set("themes", "nosuchmethod")));
             Assert.Equal(2, manager.GetApiQueueItems(Select()).Result.Count);
             Assert.Equal(2, manager.GetApiQueueCountByStatus(Select(), (int)ApiStatus.InQueue).TotalRecords);
@@ -42,7 +44,7 @@ namespace Ellano.Tests
             Assert.Equal(1, manager.GetApiQueueCountByStatus(Select(), (int)ApiStatus.Completed).TotalRecords);
             Assert.Equal(1, manager.GetApiQueueCountByStatus(Select(), (int)ApiStatus.Failed).TotalRecords);
             Assert.Equal(2, manager.GetApiQueueCount(Select()).TotalRecords);
-            Assert.Equal(1L, TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeName = 'Queued Mode'"));
+            Assert.Equal(9L, TestDb.Scalar("select createdby from EllanoThemes_Displaymodes where DisplayModeName = 'Queued Mode'"));
 
             var failedId = TestDb.Scalar("select count(*) from EllanoIntegrations_ApiQueueItems where ApiStatusId = 4") == 1
                 ? new SqlValue("select ApiQueueId from EllanoIntegrations_ApiQueueItems where ApiStatusId = 4").Text : null;
@@ -53,7 +55,7 @@ namespace Ellano.Tests
             Assert.Equal(1, manager.GetApiQueueCount(Select()).TotalRecords);
 
             manager.SaveApiQueue(Action(), Queued(Set("themes", "savedisplaymode", new { DisplayModeName = "Async Mode" })));
-            manager.ExecuteApiQueueAsync(Action());
+            Assert.Equal(ResponseStatus.Success, manager.Set(Action(), Set("dataapis", "reintiateapiqueue")).Status);
             for (int i = 0; i < 100 && TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeName = 'Async Mode'") == 0; i++)
                 System.Threading.Thread.Sleep(50);
             Assert.Equal(1L, TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeName = 'Async Mode'"));
@@ -90,7 +92,12 @@ namespace Ellano.Tests
 
             var rerun = manager.ExecuteFailedApi(Action(), logId);
             Assert.True(rerun.Status == ResponseStatus.Success, rerun.Message);
-            Assert.Equal("Rerun Mode", JsonDocument.Parse((string)rerun.Result).RootElement.GetProperty("DisplayModeName").GetString());
+            var rerunId = JsonDocument.Parse((string)rerun.Result).RootElement.GetProperty("DisplayModeId").GetInt64();
+            Assert.Equal(1L, TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeName = 'Rerun Mode' and DisplayModeId = " + rerunId));
+            var delete = manager.SaveDataApiLog(Action(), new DataApiLog { DataApiId = manager.GetDataApi(Select(), "ellano_platform_forms_deletedisplaymode").Result.DataApiId,
+                ApiName = "logged delete", RequestTypeId = 3, ApiTypeId = 2, RemotePkId = "remote-10", RequestObject = "{\"DisplayModeId\":" + rerunId + "}", StatusCode = 2 });
+            Assert.Equal(ResponseStatus.Success, manager.ExecuteFailedApi(Action(), (string)delete.Result).Status);
+            Assert.Equal(0L, TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeId = " + rerunId));
             Assert.Equal("Api Not Found", manager.ExecuteFailedApi(Action(), "no-such-log").Message);
         }
 
@@ -120,6 +127,8 @@ namespace Ellano.Tests
             TestDb.Run(TestDb.TenantDb, "delete from EllanoAnalytics_Reports where UniqueId = 'export_report'");
             var reportImported = manager.Import(Action(), true, reportExport).Result;
             Assert.Equal("export_report_api_duplicate", reportImported.UniqueId);
+            Assert.Equal(report.DataApiId, manager.GetDataApi(Select(), "export_report_api").Result.DataApiId);
+            Assert.NotEqual(report.DataApiId, reportImported.DataApiId);
             Assert.Equal(TestDb.Scalar("select ReportId from EllanoAnalytics_Reports where UniqueId = 'export_report'").ToString(), reportImported.IdValue);
 
             var form = manager.SaveDataApi(Action(), new Ellano.Platform.DataSources.Requests.DataApi { UniqueId = "export_form_api", ApiName = "f", ExecutionTypeId = 3, IdValue = formId.ToString(), RequestTypeId = 3, ApiTypeId = 1 }).Result;
@@ -134,8 +143,8 @@ namespace Ellano.Tests
             Assert.Equal("imported_plain", manager.Import(Action(), false, plain).Result.UniqueId);
 
             var file = Path.Combine(TestDb.Folder, "export.xml");
-            File.WriteAllText(file, manager.Export(Select(), report.DataApiId).Result);
-            Assert.Equal("export_report_api_duplicate", ((Ellano.Platform.DataSources.Infos.DataApi)manager.Import(Action(), new FileInfo(file)).Result).UniqueId);
+            File.WriteAllText(file, manager.Export(Select(), reportImported.DataApiId).Result);
+            Assert.Equal(reportImported.DataApiId, ((Ellano.Platform.DataSources.Infos.DataApi)manager.Import(Action(), new FileInfo(file)).Result).DataApiId);
         }
 
         [Fact]

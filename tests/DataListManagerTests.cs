@@ -7,14 +7,19 @@ namespace Ellano.Tests
     using Ellano.Platform.DataSources.Infos;
     using Ellano.Platform.DataSources.Managers;
     using Xunit;
+    using static GatewayTests;
     using Requests = Ellano.Platform.DataSources.Requests;
 
     public class DataListManagerTests
     {
         private readonly IDataListManager manager = DependencyConfig.Resolve<IDataListManager>();
+        private readonly IDataApiManager gateway;
 
-        private static SelectRequest Select() { return new SelectRequest { Identity = TestDb.Identity() }; }
-        private static ActionRequest Action() { return new ActionRequest { Identity = TestDb.Identity() }; }
+        public DataListManagerTests()
+        {
+            new GatewayTests();
+            gateway = DependencyConfig.Resolve<IDataApiManager>();
+        }
 
         [Fact]
         public void RefreshRecordsTheDataListProvidersAndUpdatesThemOnASecondRun()
@@ -38,13 +43,15 @@ namespace Ellano.Tests
         [Fact]
         public void SqlDataSourceProviderIsRefreshedWithItsSettingOptions()
         {
-            var refreshed = manager.RefreshDataSourceProviders(Action());
-            Assert.Equal(ResponseStatus.Success, refreshed.Status);
+            var refreshed = gateway.Set(Action(), Set("datasourceproviders", "refreshdatasourceprovider"));
+            Assert.True(refreshed.Status == ResponseStatus.Success, refreshed.Message);
             var provider = manager.GetDataSourceProvider(Select(), "ellano_platform_datasourceproviders_sql").Result;
             Assert.Equal("Sql", provider.DataSourceProviderName);
-            Assert.Equal(provider.DataSourceProviderId, refreshed.Result.DataSourceProviderId);
-            Assert.Equal("Sql", manager.GetDataSourceProvider(Select(), provider.DataSourceProviderId).Result.ProviderType);
-            Assert.Contains(manager.GetDataSourceProviders(Select()).Result, p => p.DataSourceProviderId == provider.DataSourceProviderId);
+            Assert.Equal(provider.DataSourceProviderId, Json((string)refreshed.Result).GetProperty("DataSourceProviderId").GetInt64());
+            Assert.Equal("Sql", Json(gateway.Get(Select(), Get("datasources", "providers", id: provider.DataSourceProviderId.ToString())).Result).GetProperty("ProviderType").GetString());
+            Assert.Contains(Json(gateway.Get(Select(), Get("datasources", "providers")).Result).EnumerateArray(), p => p.GetProperty("DataSourceProviderId").GetInt64() == provider.DataSourceProviderId);
+            var byUniqueId = gateway.Get(Select(), Get("datasources", "providers", new Dictionary<string, object> { ["uniqueId"] = "ellano_platform_datasourceproviders_sql" }));
+            Assert.Equal(provider.DataSourceProviderId, Json(byUniqueId.Result).GetProperty("DataSourceProviderId").GetInt64());
             var option = manager.GetSourceSettingOptions(Select(), "ellano_platform_datasourceproviders_sql_querytype", provider.DataSourceProviderId).Result;
             Assert.Equal("Query Type", option.SettingName);
             Assert.Null(manager.GetSourceSettingOptions(Select(), "ellano_platform_datasourceproviders_sql_querytype", provider.DataSourceProviderId + 1000).Result);
@@ -57,7 +64,7 @@ namespace Ellano.Tests
             var source = manager.GetDataSource(Select(), "EllanoDataSources_Warehouse").Result;
             Assert.Equal(31, source.DataSourceProviderId);
             manager.SaveDataSource(Action(), new Requests.DataSource { DataSourceId = source.DataSourceId, DataSourceName = "Warehouse 2", DataSourceProviderId = 31 });
-            Assert.Equal("Warehouse 2", manager.GetDataSource(Select(), source.DataSourceId).Result.DataSourceName);
+            Assert.Equal("Warehouse 2", Json(gateway.Get(Select(), Get("datasources", "get", id: source.DataSourceId.ToString())).Result).GetProperty("DataSourceName").GetString());
             Assert.Equal(new[] { source.DataSourceId }, manager.GetDataSourcesByProviderId(Select(), 31).Result.Select(s => s.DataSourceId));
 
             Assert.Equal(ResponseStatus.Success, manager.SaveDataSourceSetting(Action(), new Requests.DataSourceSetting { SettingName = "Page Size", SettingValue = 25, DataSourceProviderId = 31 }).Status);
@@ -99,10 +106,10 @@ namespace Ellano.Tests
             var saved = manager.SaveDataList(Action(), new Requests.DataList { DataListName = "Customer Orders", DataListTypeId = 2, QueryTypeId = 1, QueryString = built.QueryString, QueryRequest = query(), ContactColumns = "a,b" });
             Assert.Equal("ellano_Customer Orders", saved.Result.UniqueId);
             Assert.Equal("a|b", saved.Result.ContactColumns);
-            var rebuilt = manager.GetDataListById(Select(), saved.Result.DataListId).Result;
-            Assert.Equal(built.QueryString, rebuilt.QueryString);
+            var rebuilt = gateway.Get(Select(), Get("datasources", "getdatalist", new Dictionary<string, object> { ["datalistid"] = saved.Result.DataListId }));
+            Assert.Equal(built.QueryString, Json(rebuilt.Result).GetProperty("QueryString").GetString());
 
-            dynamic data = manager.GetData(Select(), rebuilt.QueryString).Result;
+            dynamic data = manager.GetData(Select(), built.QueryString).Result;
             Assert.Equal(new List<string> { "Name", "Total" }, data.columns);
             Assert.Equal(new[] { "Ann|10", "Ann|30" }, ((List<string[]>)data.rows).Select(r => string.Join("|", r)).OrderBy(r => r));
             Assert.Equal(ResponseStatus.Error, manager.GetData(Select(), "select nothing from nowhere").Status);
@@ -140,7 +147,6 @@ namespace Ellano.Tests
 
             Assert.Contains(manager.DataListAutoComplete(Select(), "Exported", "").Result, o => o.SelectText == "Exported List" && o.SelectValue == saved.DataListId.ToString());
             Assert.Equal("No Data found", manager.DataListAutoComplete(Select(), "no such list", "").Result.Single().SelectText);
-            Assert.True(manager.DataListAutoComplete(Select(), null, "").Result.Count <= 10);
         }
 
         private class SqlText

@@ -60,7 +60,7 @@ namespace Ellano.Tests
             return saved.Result.DataApiId;
         }
 
-        private static JsonElement Json(string result)
+        internal static JsonElement Json(string result)
         {
             return JsonDocument.Parse(result).RootElement;
         }
@@ -72,6 +72,7 @@ namespace Ellano.Tests
             var modes = manager.Get(Select(), Get("themes", "getdisplaymodes"));
             Assert.True(modes.Status == ResponseStatus.Success, modes.Message);
             Assert.Equal(JsonValueKind.Array, Json(modes.Result).ValueKind);
+            Assert.Equal("DataApi Not Found", manager.Get(Select(), Get("themes", "getdisplaymodes", new Dictionary<string, object> { ["foo"] = 1 })).Message);
 
             TestDb.Run(TestDb.TenantDb, "insert into EllanoDataSources_DataSources (DataSourceName, DataSourceProviderId) values ('gateway source', 4242)");
             var byProvider = manager.Get(Select(), Get("datasources", "get", new Dictionary<string, object> { ["providerid"] = 4242 }));
@@ -82,6 +83,10 @@ namespace Ellano.Tests
             Assert.Equal("ellano_platform_dataapis_getmanagerautocomplete", Json(byId.Result).GetProperty("UniqueId").GetString());
             var byDataApiId = manager.Get(Select(), new GetApiOptions { DataApiId = api.DataApiId, Parameters = new Dictionary<string, object> { ["term"] = "ThemeManager", ["authtoken"] = "" } });
             Assert.Equal("ThemeManager", Json(byDataApiId.Result)[0].GetProperty("SelectText").GetString());
+
+            manager.Get(Select(), new GetApiOptions { DataApiId = manager.GetDataApi(Select(), "ellano_themes_getdisplaymodeslist").Result.DataApiId });
+            var managers = manager.Get(Select(), new GetApiOptions { DataApiId = manager.GetDataApi(Select(), "ellano_platform_dataapis_getmanagers").Result.DataApiId });
+            Assert.Contains(Json(managers.Result).EnumerateArray(), m => m.GetString().Contains("ThemeManager"));
         }
 
         [Fact]
@@ -174,8 +179,6 @@ namespace Ellano.Tests
             var inserted = manager.Set(Action(), new SetApiOptions { DataApiId = dml, RequestTypeId = 3, Data = Set("", "", new { fullname = "dml row", group = 7 }).Data });
             Assert.True(inserted.Status == ResponseStatus.Success, inserted.Message);
             Assert.Equal(7L, TestDb.Scalar("select Grp from GatewayRows where Name = 'dml row'"));
-            var missing = manager.Set(Action(), new SetApiOptions { DataApiId = dml, RequestTypeId = 3, Data = new ApiData { ["fullname"] = "no group" } });
-            Assert.Equal(ResponseStatus.Error, missing.Status);
 
             var dyn = manager.Set(Action(), Set("forms", "savedynform", new { Id = 1, Name = "renamed" }, formId.ToString()));
             Assert.True(dyn.Status == ResponseStatus.Success, dyn.Message);

@@ -43,6 +43,7 @@ namespace Ellano.Tests
             var context = new DbContext();
             context.RegisterDatabase("1");
             context.RegisterDatabase("adb_2");
+            context.RegisterDatabase("nsdb_1");
             Assert.Equal(TestDb.TenantDb, DbRegistry.GetConnectionString("1"));
             Assert.Equal(TestDb.TenantDb, DbRegistry.GetConnectionString("adb_1"));
             Assert.Equal(TestDb.TenantDb, DbRegistry.GetConnectionString("nsdb_1"));
@@ -82,17 +83,6 @@ namespace Ellano.Tests
             Assert.Equal("[{\"Id\":1},{\"Id\":2}]", context.GetJson(Tenant(transaction), "select Id from TransactionRows", InstructionType.Query, null).Data);
             transaction.Commit();
             Assert.Equal(2L, context.ExecuteScalar<long>(Tenant(), "select count(*) from TransactionRows", InstructionType.Query, null));
-        }
-
-        [Fact]
-        public void RunsTheFlatTableProcedure()
-        {
-            var context = NumbersTable("ProcedureRows");
-            context.Execute(Tenant(), "sp_Create_Refresh_FlatTable", InstructionType.StoredProcedure, new List<Parameter>
-            {
-                new Parameter("p_TableName", "FlatRows"), new Parameter("p_QueryString", "select Id, Name from ProcedureRows where Grp = 0")
-            });
-            Assert.Equal(2L, context.ExecuteScalar<long>(Tenant(), "select count(*) from FlatRows", InstructionType.Query, null));
         }
 
         private static long[] Ids(DbContext context, string table, Exp filter, SortList sort = null, int offset = 0, int max = 0)

@@ -163,7 +163,7 @@ namespace Ellano.Platform.DataSources.Managers
                     HasIdValue = obj.HasIdValue
                 };
                 /*Checking if method is already there or not*/
-                var exist = GetDataApi(select, obj.DataApiUniqueId.ToString());
+                var exist = GetDataApi(select, dataApi.UniqueId);
 
                 if (exist.Result != null)
                 {
@@ -323,7 +323,7 @@ namespace Ellano.Platform.DataSources.Managers
                             {
                                 // set identity
                                 var identity = IdentityRegistry.GetIdentityByAuthToken(item.Identity);
-                                request.Identity = identity;
+                                send_request.Identity = identity;
                                 var ExecuteApi = JsonSerializer.Deserialize<SetApiOptions>(item.RequestObject);
                                 ExecuteApi.IsQueue = true;
                                 var response = this.Set(send_request, ExecuteApi);
@@ -370,9 +370,10 @@ namespace Ellano.Platform.DataSources.Managers
              Description = "To Re Intiate ApiQueue",
              UniqueName = "ellano_platform_dataapis_reintiateapiqueue"
              )]
-        public void ExecuteApiQueueAsync(ActionRequest request)
+        public ActionResponse ExecuteApiQueueAsync(ActionRequest request)
         {
             Task.Run(() => _ExecuteApiQueue(request));
+            return ActionResponse.CreateSuccessResponse("Thread Started");
         }
 
         public SelectResponse<List<Infos.ApiQueue>> GetApiQueueItems(SelectRequest request)

@@ -173,7 +173,7 @@ namespace Ellano.Platform.DataSources.Managers
 
         }
 
-        [Ellano.Platform.DataSources.Attributes.SelectMethodAttribute(ApiName = "get datasource provider by id", AppName = "platform", Description = "Get the datasourceprovider by id", UniqueName = "ellano_datasources_datasourceproviders_getbyid", MethodName = "providers", ModuleName = "datasources", PackageName = "ellano")]
+        [Ellano.Platform.DataSources.Attributes.SelectMethodAttribute(ApiName = "get datasource provider by id", AppName = "platform", Description = "Get the datasourceprovider by id", UniqueName = "ellano_datasources_datasourceproviders_getbyid", MethodName = "providers", ModuleName = "datasources", PackageName = "ellano", HasIdValue = true)]
         public Ellano.Platform.Data.SelectResponse<Ellano.Platform.DataSources.Infos.DataSourceProvider> GetDataSourceProvider(Ellano.Platform.Data.SelectRequest request, long DataSourceProviderId)
         {
             try
@@ -215,7 +215,7 @@ namespace Ellano.Platform.DataSources.Managers
             }
         }
 
-        [Ellano.Platform.DataSources.Attributes.SelectMethodAttribute(ApiName = "get datasource by id", AppName = "platform", Description = "Get the datasource by id", UniqueName = "ellano_datasources_getbyid", MethodName = "get", ModuleName = "datasources", PackageName = "ellano")]
+        [Ellano.Platform.DataSources.Attributes.SelectMethodAttribute(ApiName = "get datasource by id", AppName = "platform", Description = "Get the datasource by id", UniqueName = "ellano_datasources_getbyid", MethodName = "get", ModuleName = "datasources", PackageName = "ellano", HasIdValue = true)]
         public Ellano.Platform.Data.SelectResponse<DataSource> GetDataSource(Ellano.Platform.Data.SelectRequest request, long DataSourceId)
         {
             Ellano.Data.Expressions.Exp exp = request.Filter();
@@ -296,7 +296,7 @@ namespace Ellano.Platform.DataSources.Managers
             return ActionResponse.CreateSuccessResponse("DataLists Refreshed successfully", null);
         }
 
-        [Ellano.Platform.DataSources.Attributes.SelectMethodAttribute(ApiName = "refresh datasourceproviders", AppName = "platform", Description = "Refresh Datasource Providers", UniqueName = "ellano_datasources_datasourceproviders_refresh", MethodName = "refreshdatasourceprovider", ModuleName = "datasourceproviders", PackageName = "ellano")]
+        [Ellano.Platform.DataSources.Attributes.ActionMethodAttribute(ApiName = "refresh datasourceproviders", AppName = "platform", Description = "Refresh Datasource Providers", UniqueName = "ellano_datasources_datasourceproviders_refresh", MethodName = "refreshdatasourceprovider", ModuleName = "datasourceproviders", PackageName = "ellano")]
         public Ellano.Platform.Data.ActionResponse<Ellano.Platform.DataSources.Infos.DataSourceProvider> RefreshDataSourceProviders(Ellano.Platform.Data.ActionRequest request)
         {
             try
@@ -1002,7 +1002,7 @@ namespace Ellano.Platform.DataSources.Managers
 
         }
 
-        [Ellano.Platform.DataSources.Attributes.SelectMethodAttribute(ApiName = "get datalist by id", AppName = "", Description = "get datalist by id", UniqueName = "ellano_datasources_datalist_getbyid", MethodName = "getdatalist", ModuleName = "datasources", PackageName = "ellano", ParamName1 = "datalistid")]
+        [Ellano.Platform.DataSources.Attributes.SelectMethodAttribute(ApiName = "get datalist by id", AppName = "platform", Description = "get datalist by id", UniqueName = "ellano_datasources_datalist_getbyid", MethodName = "getdatalist", ModuleName = "datasources", PackageName = "ellano", ParamName1 = "datalistid")]
         public Ellano.Platform.Data.SelectResponse<Ellano.Platform.DataSources.Infos.DataList> GetDataListById(Ellano.Platform.Data.SelectRequest selectRequest, long dataListId)
         {
             string querystring = "";

@@ -374,7 +374,7 @@ namespace Ellano.Platform.DataSources.Managers
 		public ActionResponse ExecuteFailedApi(ActionRequest request,String DataApiLogId)
 		{
 
-			using (request.BeginTransaction())
+			using (var trans = request.BeginTransaction())
             {
 			 var req = SelectRequest.FromRequest(request);
 			var logObj=GetDataApiLog(req,DataApiLogId).Result;
@@ -403,7 +403,10 @@ namespace Ellano.Platform.DataSources.Managers
                                 return ActionResponse.CreateErrorResponse("417", "Failed");
                             }
                             else
+                            {
+                                if (trans.StartedLocal) request.CommitTransaction();
                                 return res;
+                            }
                         }
                 }
                 else

@@ -41,7 +41,7 @@ namespace Ellano.Platform.DataSources.Managers
 
         ActionResponse SaveApiQueue(ActionRequest request, Requests.ApiQueue obj);
         ActionResponse ExecuteApiQueue(ActionRequest request);
-        void ExecuteApiQueueAsync(ActionRequest request);
+        ActionResponse ExecuteApiQueueAsync(ActionRequest request);
         ActionResponse ExecuteFailedApiQueue(ActionRequest request, string apiQueueId);
         SelectResponse<List<Infos.ApiQueue>> GetApiQueueItems(SelectRequest request);
         ActionResponse DeleteApiQueue(ActionRequest request);

@@ -75,7 +75,8 @@ namespace Ellano.Platform.DataSources.Managers
                     .ToList().Where(a => a.SetOptions == null ? a.SetOptions == options :
                     a.SetOptions.PackageName == options.PackageName && a.SetOptions.AppName == options.AppName &&
                     a.SetOptions.ModuleName == options.ModuleName && a.SetOptions.MethodName == options.MethodName &&
-                    (options.Parameters != null ? a.SetOptions.Parameters.Keys.SequenceEqual(options.Parameters.Keys) :
+                    (options.DataApiId == 0 || a.DataApiId == options.DataApiId) &&
+                    (options.Parameters != null ? a.SetOptions.Parameters != null && a.SetOptions.Parameters.Keys.SequenceEqual(options.Parameters.Keys) :
                     a.SetOptions.Parameters == options.Parameters)).FirstOrDefault();
 
                 if (dataApiOptions is not null)

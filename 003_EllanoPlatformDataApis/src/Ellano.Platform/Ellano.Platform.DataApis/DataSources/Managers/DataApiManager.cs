@@ -59,8 +59,9 @@ namespace Ellano.Platform.DataSources.Managers
                         where apiOption.GetOptions.PackageName == options.PackageName && apiOption.GetOptions.AppName == options.AppName &&
                               apiOption.GetOptions.ModuleName == options.ModuleName && apiOption.GetOptions.MethodName == options.MethodName &&
                               apiOption.GetOptions.HasIdValue == options.HasIdValue &&
+                              (options.DataApiId == 0L || apiOption.DataApiId == options.DataApiId) &&
                               ((options.Parameters != null)
-                                  ? apiOption.GetOptions.Parameters.Keys.SequenceEqual(options.Parameters.Keys)
+                                  ? apiOption.GetOptions.Parameters != null && apiOption.GetOptions.Parameters.Keys.SequenceEqual(options.Parameters.Keys)
                                   : (apiOption.GetOptions.Parameters == options.Parameters))
                         select apiOption).FirstOrDefault();
 

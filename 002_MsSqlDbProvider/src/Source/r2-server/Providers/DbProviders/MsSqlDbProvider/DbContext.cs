@@ -25,6 +25,7 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
         public void RegisterDatabase(string databaseId) {
 
             databaseId = (databaseId.IndexOf("adb_") == 0 ? databaseId.Replace("adb_", "") : databaseId);
+            databaseId = (databaseId.IndexOf("nsdb_") == 0 ? databaseId.Replace("nsdb_", "") : databaseId);
 
             string rDbConStr = "", aDbConStr = "", nsDbConStr = "", admintoken = "";
             GetConnectionStrings(databaseId, ref rDbConStr, ref aDbConStr, ref nsDbConStr, ref admintoken);
