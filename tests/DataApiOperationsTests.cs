@@ -59,6 +59,13 @@ namespace Ellano.Tests
             for (int i = 0; i < 100 && TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeName = 'Async Mode'") == 0; i++)
                 System.Threading.Thread.Sleep(50);
             Assert.Equal(1L, TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeName = 'Async Mode'"));
+
+            var stuck = Queued(Set("themes", "savedisplaymode", new { DisplayModeName = "Stuck Mode" }));
+            stuck.RemotePkId = "stuck";
+            manager.SaveApiQueue(Action(), stuck);
+            TestDb.Run(TestDb.TenantDb, "create trigger LockedQueue before update on EllanoIntegrations_ApiQueueItems when NEW.RemotePkId = 'stuck' begin select raise(abort, 'locked'); end");
+            Assert.Equal(ResponseStatus.Success, manager.ExecuteApiQueue(Action()).Status);
+            TestDb.Run(TestDb.TenantDb, "drop trigger LockedQueue; delete from EllanoIntegrations_ApiQueueItems where RemotePkId = 'stuck'");
         }
 
         [Fact]
@@ -89,6 +96,10 @@ namespace Ellano.Tests
             var itemId = items[0].GetProperty("ApiLogItemId").GetString();
             Assert.Equal(9191, manager.GetApiLogItem(Select(), itemId).Result.RefId);
             Assert.True(manager.GetDataApiLogCount(Select()).TotalRecords >= 2);
+            manager.SaveDataApiLog(Action(), new DataApiLog { ApiName = "twin", ApiTypeId = 1 });
+            manager.SaveDataApiLog(Action(), new DataApiLog { ApiName = "twin", ApiTypeId = 1 });
+            Assert.Equal(2L, TestDb.Scalar("select count(distinct UniqueId) from EllanoDataSources_DataApiLog where ApiName = 'twin'"));
+            Assert.Equal(0L, TestDb.Scalar("select count(*) from (select UniqueId from EllanoDataSources_ApiLogItems group by UniqueId having count(*) > 1)"));
 
             var rerun = manager.ExecuteFailedApi(Action(), logId);
             Assert.True(rerun.Status == ResponseStatus.Success, rerun.Message);

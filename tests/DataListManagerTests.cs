@@ -45,6 +45,8 @@ namespace Ellano.Tests
         {
             var refreshed = gateway.Set(Action(), Set("datasourceproviders", "refreshdatasourceprovider"));
             Assert.True(refreshed.Status == ResponseStatus.Success, refreshed.Message);
+            gateway.Set(Action(), Set("datasourceproviders", "refreshdatasourceprovider"));
+            Assert.Equal(3L, TestDb.Scalar("select count(*) from EllanoNavigation_SourceSettingOptions where UniqueId = 'ellano_platform_datasourceproviders_sql_querytype'"));
             var provider = manager.GetDataSourceProvider(Select(), "ellano_platform_datasourceproviders_sql").Result;
             Assert.Equal("Sql", provider.DataSourceProviderName);
             Assert.Equal(provider.DataSourceProviderId, Json((string)refreshed.Result).GetProperty("DataSourceProviderId").GetInt64());
@@ -101,7 +103,11 @@ namespace Ellano.Tests
                     { new DataListCondition { DocPropertyId = d.customerId, ConditionType = "and", RelationalOperatorType = "equal", ConditionValue = "1" } } } }
             };
             var built = manager.BuildQuery(Action(), query()).Result;
-            Assert.Equal("select Customers.Name,Orders.Total from Customers  Inner join Orders on Customers.Id = Orders.CustomerId where Customers.Id = 1", built.QueryString);
+            Assert.Equal("select Customers.Name,Orders.Total from Customers  Inner join Orders on Customers.Id = Orders.CustomerId where Customers.Id = '1'", built.QueryString);
+            var byName = query();
+            byName.ConditionGroups[0].Conditions[0] = new DataListCondition { DocPropertyId = d.customerName, ConditionType = "and", RelationalOperatorType = "equal", ConditionValue = "Ann" };
+            dynamic named = manager.BuildQuery(Action(), byName).Result.QueryData;
+            Assert.Equal(new[] { "Ann|10", "Ann|30" }, ((List<string[]>)named.rows).Select(r => string.Join("|", r)).OrderBy(r => r));
 
             var saved = manager.SaveDataList(Action(), new Requests.DataList { DataListName = "Customer Orders", DataListTypeId = 2, QueryTypeId = 1, QueryString = built.QueryString, QueryRequest = query(), ContactColumns = "a,b" });
             Assert.Equal("ellano_Customer Orders", saved.Result.UniqueId);
@@ -114,6 +120,12 @@ namespace Ellano.Tests
             Assert.Equal(new[] { "Ann|10", "Ann|30" }, ((List<string[]>)data.rows).Select(r => string.Join("|", r)).OrderBy(r => r));
             Assert.Equal(ResponseStatus.Error, manager.GetData(Select(), "select nothing from nowhere").Status);
             Assert.Equal(ResponseStatus.Error, manager.BuildQuery(Action(), new Requests.Query()).Status);
+
+            TestDb.Run(TestDb.TenantDb, "create trigger FailingTables before insert on EllanoDataSources_DataListTables begin select raise(abort, 'disk full'); end");
+            var failed = manager.SaveDataList(Action(), new Requests.DataList { DataListName = "Without Tables", DataListTypeId = 2, QueryTypeId = 1, QueryString = built.QueryString, QueryRequest = query() });
+            TestDb.Run(TestDb.TenantDb, "drop trigger FailingTables");
+            Assert.Equal(ResponseStatus.Error, failed.Status);
+            Assert.Equal(0L, TestDb.Scalar("select count(*) from EllanoDataSources_DataLists where DataListName = 'Without Tables'"));
         }
 
         [Fact]
@@ -144,6 +156,10 @@ namespace Ellano.Tests
             Assert.Equal("select 2 as two", imported.QueryString);
             Assert.Equal(3, imported.TenureValue);
             Assert.Equal("1", manager.ImportDataList(Action(), null).Code);
+            exported.UniqueId = new Ellano.Platform.Keys.UniqueKey("imported_list");
+            var first = manager.ImportDataList(Action(), exported).Result;
+            Assert.Equal("imported_list", first.UniqueId);
+            Assert.Equal(first.DataListId, manager.ImportDataList(Action(), exported).Result.DataListId);
 
             Assert.Contains(manager.DataListAutoComplete(Select(), "Exported", "").Result, o => o.SelectText == "Exported List" && o.SelectValue == saved.DataListId.ToString());
             Assert.Equal("No Data found", manager.DataListAutoComplete(Select(), "no such list", "").Result.Single().SelectText);

@@ -83,6 +83,8 @@ namespace Ellano.Tests
             Assert.Equal("ellano_platform_dataapis_getmanagerautocomplete", Json(byId.Result).GetProperty("UniqueId").GetString());
             var byDataApiId = manager.Get(Select(), new GetApiOptions { DataApiId = api.DataApiId, Parameters = new Dictionary<string, object> { ["term"] = "ThemeManager", ["authtoken"] = "" } });
             Assert.Equal("ThemeManager", Json(byDataApiId.Result)[0].GetProperty("SelectText").GetString());
+            var withoutToken = manager.Get(Select(), new GetApiOptions { DataApiId = api.DataApiId, Parameters = new Dictionary<string, object> { ["term"] = "ThemeManager" } });
+            Assert.Equal("ThemeManager", Json(withoutToken.Result)[0].GetProperty("SelectText").GetString());
 
             manager.Get(Select(), new GetApiOptions { DataApiId = manager.GetDataApi(Select(), "ellano_themes_getdisplaymodeslist").Result.DataApiId });
             var managers = manager.Get(Select(), new GetApiOptions { DataApiId = manager.GetDataApi(Select(), "ellano_platform_dataapis_getmanagers").Result.DataApiId });
@@ -145,6 +147,14 @@ namespace Ellano.Tests
 
             var changed = manager.Set(Action(), Set("themes", "savedisplaymode", new { DisplayModeId = mode.GetProperty("DisplayModeId").GetInt64(), DisplayModeName = "Gateway Mode 2" }));
             Assert.Equal("Gateway Mode 2", Json((string)changed.Result).GetProperty("DisplayModeName").GetString());
+            var aliased = manager.SaveDataApi(Action(), new Ellano.Platform.DataSources.Requests.DataApi
+            {
+                UniqueId = "gateway_aliased", ApiName = "gateway_aliased", PackageName = "tests", AppName = "gateway", ModuleName = "apis", MethodName = "aliased", RequestTypeId = 3, ExecutionTypeId = 1,
+                MethodProviderId = manager.GetMethodProvider(Select(), "ellano_platform_forms_savedisplaymode").Result.MethodProviderId, MappingJson = "{\"DisplayModeName\":\"name\"}", ApiTypeId = 1,
+                ParamName1 = "", ParamName2 = "", ParamName3 = "", ParamName4 = "", ParamName5 = "", ParamName6 = "", ParamName7 = "", ParamName8 = ""
+            }).Result;
+            var viaAlias = manager.Set(Action(), new SetApiOptions { DataApiId = aliased.DataApiId, RequestTypeId = 3, Data = Set("", "", new { name = "Aliased Mode" }).Data });
+            Assert.Equal("Aliased Mode", Json((string)viaAlias.Result).GetProperty("DisplayModeName").GetString());
 
             manager.SaveApiQueue(Action(), new ApiQueue { RemotePkId = "plain-values", ApiStatusId = 4, RequestObject = JsonSerializer.Serialize(Set("themes", "savedisplaymode", new { DisplayModeName = "Plain Values" })) });
             var queueId = new DataApiOperationsTests.SqlValue("select ApiQueueId from EllanoIntegrations_ApiQueueItems where RemotePkId = 'plain-values'").Text;

@@ -63,6 +63,7 @@ namespace Ellano.Tests
             Assert.Equal(new long[] { 4, 5, 6 }, rows.Select(r => r.Id));
             Assert.Equal("odd 1", context.Get<Row>(Tenant(), "select Id, Name, Active from ProviderRows where Id = 1", InstructionType.Query, null).Name);
             Assert.Empty(context.GetList<Row>(Tenant(), "select Id from ProviderRows where Id = 99", InstructionType.Query, null));
+            Assert.ThrowsAny<System.Exception>(() => context.GetList<Row>(Tenant(), "select Id from NoSuchTable", InstructionType.Query, null));
             var table = context.GetTable(Tenant(), "select Name from ProviderRows order by Id", InstructionType.Query, null);
             Assert.Equal("even 6", table.Rows[5]["Name"].ToString());
             Assert.Null(context.GetTable(Tenant(), "select nothing from NoSuchTable", InstructionType.Query, null));
@@ -105,6 +106,8 @@ namespace Ellano.Tests
             Assert.Empty(Ids(context, "DialectRows", new InExp("Id", new object[0])));
             Assert.Equal(new long[] { 3, 6 }, Ids(context, "DialectRows", new InExp("Id", new Select("DialectRows").Columns("Id").Where(Exp.Eq("Grp", 0)))));
             Assert.Equal(new long[] { 2 }, Ids(context, "DialectRows", new InListExp("Id", 2)));
+            Assert.Empty(Ids(context, "DialectRows", new InListExp("Name", null)));
+            Assert.Equal(6, Ids(context, "DialectRows", !new InListExp("Name", null)).Length);
             Assert.Equal(new long[] { 2, 4, 6 }, Ids(context, "DialectRows", Exp.Like("Name", "even")));
             Assert.Equal(new long[] { 1, 3, 5 }, Ids(context, "DialectRows", !Exp.Like("Name", "even")));
             Assert.Equal(new long[] { 2, 4, 6 }, Ids(context, "DialectRows", new LikeExp("Name", "%ev en%") { Withoutspaces = true }));

@@ -49,7 +49,7 @@ namespace Ellano.Tests
             Assert.Contains("App DataApi Builder [ellano_platform_apps_dataapi]", text);
             Assert.Contains("  setting Refresh Apis (JSFunction)", text);
             Assert.Contains("Report DataApiLog [ellano_platform_reports_dataapilog]", text);
-            Assert.Contains("Form Create DataList [ellano_platform_forms_createdatalist]", text);
+            Assert.Contains("Form Create DataList [ellano_platform_forms_createdatalist] for Ellano.Platform.DataSources.Entities.DataListEntity", text);
             Assert.Contains("Widget DataList Details [ellano_platform_widgets_datalistdetails]", text);
             Assert.Contains("DataList ApiLogItems [ellano_platform_datalists_apilogitems] TableName from Sql", text);
         }

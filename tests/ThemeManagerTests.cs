@@ -99,6 +99,7 @@ namespace Ellano.Tests
             var path = saved.Result.Thumbnail;
             Assert.StartsWith(Path.Combine("tenants", "1"), path);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+            Assert.Equal(path, manager.SaveBackgroundImage(Action(), new Requests.BackgroundImage { BackgroundImageId = saved.Result.BackgroundImageId }).Result.Thumbnail);
 
             var deleted = manager.DeleteBackgroundImage(Action(), new Requests.BackgroundImage { BackgroundImageId = saved.Result.BackgroundImageId });
             Assert.Equal(ResponseStatus.Success, deleted.Status);

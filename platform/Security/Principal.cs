@@ -28,12 +28,10 @@ namespace Ellano.Security.Principal
         {
             using (var aes = IdentityRegistry.CreateAes())
             {
-                aes.GenerateIV();
                 var plain = JsonSerializer.SerializeToUtf8Bytes(this);
-                var cipher = aes.EncryptCbc(plain, aes.IV);
-                var token = new byte[aes.IV.Length + cipher.Length];
-                aes.IV.CopyTo(token, 0);
-                cipher.CopyTo(token, aes.IV.Length);
+                var token = new byte[12 + 16 + plain.Length];
+                RandomNumberGenerator.Fill(token.AsSpan(0, 12));
+                aes.Encrypt(token.AsSpan(0, 12), plain, token.AsSpan(28), token.AsSpan(12, 16));
                 return Convert.ToBase64String(token).Replace('+', '-').Replace('/', '_').TrimEnd('=');
             }
         }
@@ -41,14 +39,12 @@ namespace Ellano.Security.Principal
 
     public static class IdentityRegistry
     {
-        internal static Aes CreateAes()
+        internal static AesGcm CreateAes()
         {
             var key = BaseDbContext.Configuration == null ? null : BaseDbContext.Configuration["Security:TokenKey"];
             if (string.IsNullOrEmpty(key))
                 throw new InvalidOperationException("Security:TokenKey is not configured.");
-            var aes = Aes.Create();
-            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
-            return aes;
+            return new AesGcm(SHA256.HashData(Encoding.UTF8.GetBytes(key)), 16);
         }
 
         public static AppIdentity GetIdentityByAuthToken(string token)
@@ -61,9 +57,9 @@ namespace Ellano.Security.Principal
                 var bytes = Convert.FromBase64String(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '='));
                 using (var aes = CreateAes())
                 {
-                    var iv = new byte[16];
-                    Array.Copy(bytes, iv, 16);
-                    var plain = aes.DecryptCbc(new ReadOnlySpan<byte>(bytes, 16, bytes.Length - 16), iv);
+                    var cipher = new ReadOnlySpan<byte>(bytes, 28, bytes.Length - 28);
+                    var plain = new byte[cipher.Length];
+                    aes.Decrypt(new ReadOnlySpan<byte>(bytes, 0, 12), cipher, new ReadOnlySpan<byte>(bytes, 12, 16), plain);
                     return JsonSerializer.Deserialize<AppIdentity>(plain);
                 }
             }

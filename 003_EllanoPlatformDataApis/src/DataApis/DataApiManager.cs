@@ -304,6 +304,7 @@ namespace Ellano.Platform.DataSources.Managers
                 SelectResponse<List<Infos.ApiQueue>> apiQueues = GetApiQueueItems(select);
                 if (apiQueues.Result.Count != 0)
                 {
+                    int started = 0;
                     Parallel.ForEach(apiQueues.Result, item =>
                     {
                         var newRequest = new ActionRequest();
@@ -321,6 +322,7 @@ namespace Ellano.Platform.DataSources.Managers
                             var apiResponse = _nsRepository.Save(send_request, obj);
                             if (apiResponse.Status == ResponseStatus.Success)
                             {
+                                Interlocked.Increment(ref started);
                                 // set identity
                                 var identity = IdentityRegistry.GetIdentityByAuthToken(item.Identity);
                                 send_request.Identity = identity;
@@ -350,7 +352,8 @@ namespace Ellano.Platform.DataSources.Managers
                         }
                     });
                     IsAlreadyExecuting = false;
-                    _ExecuteApiQueue(request);// recursive to complete remaining Queue Data
+                    if (started > 0)
+                        _ExecuteApiQueue(request);// recursive to complete remaining Queue Data
                 }
                 else
                     IsAlreadyExecuting = false;

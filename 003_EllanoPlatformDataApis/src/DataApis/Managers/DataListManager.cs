@@ -347,7 +347,8 @@ namespace Ellano.Platform.DataSources.Managers
                             {
                                 foreach (Ellano.Platform.DataSources.Providers.SettingValue value in option.Values)
                                 {
-                                    var sres = GetSourceSettingOptions(srequest, value.ToString(), rresponse.Result.__Id);
+                                    srequest.Filter(Exp.Eq(Ellano.Platform.DataSources.Infos.SourceSettingOption.Property.Value.ToString(), value.ToString()));
+                                    var sres = GetSourceSettingOptions(srequest, option.UniqueId.ToString(), rresponse.Result.__Id);
 
                                     if (sres.Result == null)
                                     {
@@ -433,7 +434,8 @@ namespace Ellano.Platform.DataSources.Managers
                         entity = _repository.Get<DataListEntity>(srequest, dataList.DataListId);
                         entity.__IsNewEntity = false;
                     }
-                    dataList.UniqueId = "ellano_" + dataList.DataListName;
+                    if (string.IsNullOrEmpty(dataList.UniqueId))
+                        dataList.UniqueId = "ellano_" + dataList.DataListName;
 
                     entity.DataListName = dataList.DataListName;
                     entity.DataListTypeId = dataList.DataListTypeId;
@@ -468,6 +470,12 @@ namespace Ellano.Platform.DataSources.Managers
 
                                 };
                                 var _dtres = _SaveDataListTable(actionRequest, DataListTable);
+                                if (_dtres.Status != ResponseStatus.Success)
+                                {
+                                    if (transaction.StartedLocal)
+                                        actionRequest.RollbackTransaction();
+                                    return ActionResponse<DataList>.CreateErrorResponse(_dtres.Code, _dtres.Message);
+                                }
                             }
                         }
                         if (dataList.QueryRequest.DocProperties.Count > 0)
@@ -693,6 +701,8 @@ namespace Ellano.Platform.DataSources.Managers
                     entity.AliasName = dataListTable.AliasName;
                     entity.DocTypeId = dataListTable.DocTypeId;
                     var response = _repository.Save(actionRequest, entity);
+                    if (response.Status != ResponseStatus.Success)
+                        return ActionResponse<DataListColumn>.CreateErrorResponse("417", "Error in Saving DataList Table");
                     if (transaction.StartedLocal)
                         actionRequest.CommitTransaction();
                 }
@@ -904,7 +914,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 {
                                     op = " " + condition.ConditionType + " ";
                                 }
-                                where += op + docRespone.Result.PropTableName + "." + docRespone.Result.DocPropertyName + condition.RelationalOperatorType + condition.ConditionValue;
+                                where += op + docRespone.Result.PropTableName + "." + docRespone.Result.DocPropertyName + condition.RelationalOperatorType + "'" + condition.ConditionValue.Replace("'", "''") + "'";
                             }
                         }
                         if (obj.ConditionGroups.IndexOf(group) != (obj.ConditionGroups.Count - 1))

@@ -143,6 +143,7 @@ namespace Ellano.Platform.DataSources.Managers
                                         {
                                             if (requestTransaction.StartedLocal)
                                                 request.RollbackTransaction();
+                                            errors.Add(apiType.Name + " - " + method.Name);
                                         }
 
                                     }
@@ -151,6 +152,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 {
                                     if (requestTransaction.StartedLocal)
                                         request.RollbackTransaction();
+                                    errors.Add(apiType.Name + " - " + method.Name);
                                 }
                             }
                         }
@@ -276,6 +278,7 @@ namespace Ellano.Platform.DataSources.Managers
                                         {
                                             if (requestTransaction.StartedLocal)
                                                 request.RollbackTransaction();
+                                            errors.Add(apiType.Name + " - " + method.Name);
                                         }
 
                                     }
@@ -284,6 +287,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 {
                                     if (requestTransaction.StartedLocal)
                                         request.RollbackTransaction();
+                                    errors.Add(apiType.Name + " - " + method.Name);
                                 }
                             }
                         }
@@ -398,6 +402,7 @@ namespace Ellano.Platform.DataSources.Managers
                                         {
                                             if (requestTransaction.StartedLocal)
                                                 request.RollbackTransaction();
+                                            errors.Add(apiType.Name + " - " + method.Name);
                                         }
 
                                     }
@@ -406,6 +411,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 {
                                     if (requestTransaction.StartedLocal)
                                         request.RollbackTransaction();
+                                    errors.Add(apiType.Name + " - " + method.Name);
                                 }
                             }
                         }

@@ -88,7 +88,7 @@ namespace Ellano.Platform.DataSources.Managers
 
 
                     
-                var json = JsonSerializer.Serialize(dyData, typeof(ExpandoObject));
+                var json = JsonSerializer.Serialize(Result.SetOptions == null ? dyData : (ExpandoObject)Result.SetOptions.Data, typeof(ExpandoObject));
 
                     var innerObj = JsonSerializer.Deserialize(
                                     json ,objType, new JsonSerializerOptions
@@ -138,7 +138,7 @@ namespace Ellano.Platform.DataSources.Managers
                 }
 
                 var str = "";
-                dynamic value = new Dictionary<string,object>();
+                dynamic value = new KeyValuePair<string,object>();
                 if (!string.IsNullOrEmpty(Id))
                 {
                     str = Id;
@@ -151,11 +151,11 @@ namespace Ellano.Platform.DataSources.Managers
                         if (queryString != null) value = queryString.Where(a => a.Key.ToString().ToLower() == name.ToString().ToLower()).FirstOrDefault();
                         else if(  dyData != null) value = dyData.Where(a => a.Key.ToString().ToLower() == name.ToString().ToLower()).FirstOrDefault();
 
-                        str = value.Value.ToString();
+                        str = value.Value == null ? null : value.Value.ToString();
 
                 }
                 var converter = TypeDescriptor.GetConverter(objType);
-                var obj2 = converter.ConvertFromString(str);
+                var obj2 = str == null ? null : converter.ConvertFromString(str);
                 Result.RequestParameters.Add(obj2);
                 continue;
             }

@@ -49,6 +49,8 @@ namespace Ellano.Platform.DataSources.Managers
     /// </summary>
     internal partial class DataApiManager
 	{
+        private static long _uniqueIdSequence;
+
         [ActionMethod(ApiName="Dynamic Delete",PackageName="ellano",AppName="platform",ModuleName="dataapis",MethodName="dynamicdelete",Description="To Delete table data",
 		UniqueName="ellano_platform_dataapis_dynamicdelete")]
         public ActionResponse Delete(ActionRequest request, DeleteApiOptions options)
@@ -206,7 +208,7 @@ namespace Ellano.Platform.DataSources.Managers
 			else
 			{
                 item.__IsNewEntity = true;
-				Int64 numberId =System.Convert.ToInt64( DateTime.Now.ToString("yyyyMMddHHmmssf"));
+				Int64 numberId =System.Convert.ToInt64( DateTime.Now.ToString("yyyyMMddHHmmss")) * 100000 + System.Threading.Interlocked.Increment(ref _uniqueIdSequence) % 100000;
 				item.UniqueId=numberId;
                 item.TenantName = obj.TenantName;
                 item.RequestObject = obj.RequestObject;
@@ -311,7 +313,7 @@ namespace Ellano.Platform.DataSources.Managers
             if (string.IsNullOrEmpty(obj.ApiLogItemId))
             {
                 item.__IsNewEntity = true;
-                long numberId = System.Convert.ToInt64(DateTime.Now.ToString("yyyyMMddHHmmssf"));
+                long numberId = System.Convert.ToInt64(DateTime.Now.ToString("yyyyMMddHHmmss")) * 100000 + System.Threading.Interlocked.Increment(ref _uniqueIdSequence) % 100000;
                 item.UniqueId = numberId;
                 item.RefColumnName1 = obj.RefColumnName1;
                 item.RefColumnName2 = obj.RefColumnName2;

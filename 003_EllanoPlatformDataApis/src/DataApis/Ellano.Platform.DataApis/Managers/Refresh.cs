@@ -15,7 +15,7 @@ namespace Ellano.Platform.Forms.Managers
 {
     public class Refresh
     {
-        ReflectionHelper _reflectionHelper;
+        ReflectionHelper _reflectionHelper = new ReflectionHelper();
 
         public ActionResponse RefreshDataApis()
         {

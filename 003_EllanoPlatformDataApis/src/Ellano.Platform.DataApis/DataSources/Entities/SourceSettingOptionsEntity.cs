@@ -4,7 +4,7 @@ using Ellano.Platform.Data;
 
 namespace Ellano.Platform.DataSources.Entities
 {
-    [Table("EllanoNavigation_SourceSettingDefinitions")]
+    [Table("EllanoNavigation_SourceSettingOptions")]
     [Audit(false)]
     class SourceSettingOptionsEntity : BaseEntity, IEntity<long>
     {

@@ -190,7 +190,7 @@ namespace Ellano.Platform.DataSources.Infos
 
     public class SourceSettingOption : IInfo
     {
-        public enum Property { SourceSettingOptionId, UniqueId, DataSourceProviderId }
+        public enum Property { SourceSettingOptionId, UniqueId, DataSourceProviderId, Value }
 
         public long SourceSettingOptionId { get; set; }
         public string SettingName { get; set; }

@@ -16,7 +16,7 @@ namespace Ellano.Platform.DataSources.Providers.FormProviders
 
         public UniqueKey UniqueKey { get { return Resources.Forms.CreateDataList; } }
 
-        public string DocTypeUniqueKey { get { return "Galmelio.Platform.DataSources.Entities.DataListEntity"; } }
+        public string DocTypeUniqueKey { get { return "Ellano.Platform.DataSources.Entities.DataListEntity"; } }
 
         public string DefaultJsUrl { get { return "platform/datasources/components/datalistbuilder/datalistbuilder.js"; } }
 

@@ -109,10 +109,11 @@ namespace Ellano.Platform.DataSources.Managers
                     }
                     else
                     {
-                        dataApiRequestOption.RequestParameters[0] = selectRequest;
+                        List<object> requestParameters = new List<object>(dataApiRequestOption.RequestParameters);
+                        requestParameters[0] = selectRequest;
                         dataApiRequestOption.ParamTypes[0] = typeof(SelectRequest);
                         requestResult = dataApiRequestOption.Constructor.GetType().GetMethod(dataApiRequestOption.MethodFullName, dataApiRequestOption.ParamTypes.ToArray())
-                            .Invoke(dataApiRequestOption.Constructor, dataApiRequestOption.RequestParameters.ToArray());
+                            .Invoke(dataApiRequestOption.Constructor, requestParameters.ToArray());
                     }
                 }
                 else

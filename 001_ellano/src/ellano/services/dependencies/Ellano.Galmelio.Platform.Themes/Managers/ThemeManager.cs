@@ -236,6 +236,7 @@ namespace Ellano.Platform.Themes.Managers
                     entity = _repository.Get<BackgroundImageEntity>(resp, obj.BackgroundImageId);
                     entity.__IsNewEntity = false;
                     entity.__Id = obj.BackgroundImageId;
+                    thumbnail = entity.Thumbnail;
 
                 }
 

@@ -70,12 +70,15 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
 
             command.AddParameters(parameters);
 
-            var t = command.ExecuteNonQuery(sql);
+            try {
+                var t = command.ExecuteNonQuery(sql);
 
-            if (transaction == null || transaction.Connection == null)
-                command.Connection.Close();
-
-            return t;
+                return t;
+            }
+            finally {
+                if (transaction == null || transaction.Connection == null)
+                    command.Connection.Close();
+            }
         }
 
         public T ExecuteScalar<T>(ConnectionInfo connection, string sql, InstructionType instructionType, List<Parameter> parameters) {
@@ -87,12 +90,15 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
 
             command.AddParameters(parameters);
 
-            var t = command.ExecuteScalar<T>(sql);
+            try {
+                var t = command.ExecuteScalar<T>(sql);
 
-            if (transaction == null || transaction.Connection == null)
-                command.Connection.Close();
-
-            return t;
+                return t;
+            }
+            finally {
+                if (transaction == null || transaction.Connection == null)
+                    command.Connection.Close();
+            }
         }
 
         public T Get<T>(ConnectionInfo connection, string sql, InstructionType instructionType, List<Parameter> parameters) {
@@ -141,9 +147,7 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
                 if (transaction == null || transaction.Connection == null)
                     command.Connection.Close();
 
-                return new Json {
-                    Data = ""
-                };
+                throw;
             }
         }
 

@@ -110,7 +110,7 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
 
                 string paramname = columnWithDialect;
 
-                res = exp.Value == null ? string.Format("{0} {1} {2}", columnWithDialect, expression.Not ? "<> " : "= ", " is null")
+                res = exp.Value == null ? string.Format("{0} {1}", columnWithDialect, expression.Not ? "is not null" : "is null")
                             : string.Format("{0} {1} @{2}", columnWithDialect, expression.Not ? "<> " : "= ", paramname);
             }
             else if (expression is InQueryExp) {
