@@ -29,9 +29,10 @@ namespace Ellano.Security.Principal
             using (var aes = IdentityRegistry.CreateAes())
             {
                 var plain = JsonSerializer.SerializeToUtf8Bytes(this);
-                var token = new byte[12 + 16 + plain.Length];
-                RandomNumberGenerator.Fill(token.AsSpan(0, 12));
-                aes.Encrypt(token.AsSpan(0, 12), plain, token.AsSpan(28), token.AsSpan(12, 16));
+                var token = new byte[IdentityRegistry.NonceSize + IdentityRegistry.TagSize + plain.Length];
+                var nonce = token.AsSpan(0, IdentityRegistry.NonceSize);
+                RandomNumberGenerator.Fill(nonce);
+                aes.Encrypt(nonce, plain, token.AsSpan(IdentityRegistry.NonceSize + IdentityRegistry.TagSize), token.AsSpan(IdentityRegistry.NonceSize, IdentityRegistry.TagSize));
                 return Convert.ToBase64String(token).Replace('+', '-').Replace('/', '_').TrimEnd('=');
             }
         }
@@ -39,12 +40,15 @@ namespace Ellano.Security.Principal
 
     public static class IdentityRegistry
     {
+        internal const int NonceSize = 12;
+        internal const int TagSize = 16;
+
         internal static AesGcm CreateAes()
         {
             var key = BaseDbContext.Configuration == null ? null : BaseDbContext.Configuration["Security:TokenKey"];
             if (string.IsNullOrEmpty(key))
                 throw new InvalidOperationException("Security:TokenKey is not configured.");
-            return new AesGcm(SHA256.HashData(Encoding.UTF8.GetBytes(key)), 16);
+            return new AesGcm(SHA256.HashData(Encoding.UTF8.GetBytes(key)), TagSize);
         }
 
         public static AppIdentity GetIdentityByAuthToken(string token)
@@ -57,9 +61,9 @@ namespace Ellano.Security.Principal
                 var bytes = Convert.FromBase64String(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '='));
                 using (var aes = CreateAes())
                 {
-                    var cipher = new ReadOnlySpan<byte>(bytes, 28, bytes.Length - 28);
+                    var cipher = new ReadOnlySpan<byte>(bytes, NonceSize + TagSize, bytes.Length - NonceSize - TagSize);
                     var plain = new byte[cipher.Length];
-                    aes.Decrypt(new ReadOnlySpan<byte>(bytes, 0, 12), cipher, new ReadOnlySpan<byte>(bytes, 12, 16), plain);
+                    aes.Decrypt(new ReadOnlySpan<byte>(bytes, 0, NonceSize), cipher, new ReadOnlySpan<byte>(bytes, NonceSize, TagSize), plain);
                     return JsonSerializer.Deserialize<AppIdentity>(plain);
                 }
             }

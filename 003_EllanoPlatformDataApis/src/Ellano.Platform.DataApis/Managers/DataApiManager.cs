@@ -73,7 +73,7 @@ namespace Ellano.Platform.DataSources.Managers
                 if (objType.BaseType == typeof(BaseRequest))
                 {
 
-
+                    ExpandoObject requestData = dyData;
                     if (AliasNames != null)
                     {
                         var expObj = new ExpandoObject();
@@ -84,11 +84,12 @@ namespace Ellano.Platform.DataSources.Managers
                         }
 
                          Result.SetOptions.Data = expObj;
+                         requestData = expObj;
                     }
 
 
                     
-                var json = JsonSerializer.Serialize(Result.SetOptions == null ? dyData : (ExpandoObject)Result.SetOptions.Data, typeof(ExpandoObject));
+                var json = JsonSerializer.Serialize(requestData, typeof(ExpandoObject));
 
                     var innerObj = JsonSerializer.Deserialize(
                                     json ,objType, new JsonSerializerOptions

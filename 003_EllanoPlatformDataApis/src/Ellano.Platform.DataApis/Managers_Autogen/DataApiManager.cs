@@ -51,6 +51,11 @@ namespace Ellano.Platform.DataSources.Managers
 	{
         private static long _uniqueIdSequence;
 
+        private static long NewUniqueId()
+        {
+            return System.Convert.ToInt64(DateTime.Now.ToString("yyyyMMddHHmmss")) * 100000 + System.Threading.Interlocked.Increment(ref _uniqueIdSequence) % 100000;
+        }
+
         [ActionMethod(ApiName="Dynamic Delete",PackageName="ellano",AppName="platform",ModuleName="dataapis",MethodName="dynamicdelete",Description="To Delete table data",
 		UniqueName="ellano_platform_dataapis_dynamicdelete")]
         public ActionResponse Delete(ActionRequest request, DeleteApiOptions options)
@@ -208,7 +213,7 @@ namespace Ellano.Platform.DataSources.Managers
 			else
 			{
                 item.__IsNewEntity = true;
-				Int64 numberId =System.Convert.ToInt64( DateTime.Now.ToString("yyyyMMddHHmmss")) * 100000 + System.Threading.Interlocked.Increment(ref _uniqueIdSequence) % 100000;
+				Int64 numberId = NewUniqueId();
 				item.UniqueId=numberId;
                 item.TenantName = obj.TenantName;
                 item.RequestObject = obj.RequestObject;
@@ -313,7 +318,7 @@ namespace Ellano.Platform.DataSources.Managers
             if (string.IsNullOrEmpty(obj.ApiLogItemId))
             {
                 item.__IsNewEntity = true;
-                long numberId = System.Convert.ToInt64(DateTime.Now.ToString("yyyyMMddHHmmss")) * 100000 + System.Threading.Interlocked.Increment(ref _uniqueIdSequence) % 100000;
+                long numberId = NewUniqueId();
                 item.UniqueId = numberId;
                 item.RefColumnName1 = obj.RefColumnName1;
                 item.RefColumnName2 = obj.RefColumnName2;
