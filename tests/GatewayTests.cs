@@ -163,6 +163,11 @@ namespace Ellano.Tests
             var rerun = manager.Set(Action(), plain);
             Assert.True(rerun.Status == ResponseStatus.Success, rerun.Message);
             Assert.Equal(3L, TestDb.Scalar("select ApiStatusId from EllanoIntegrations_ApiQueueItems where RemotePkId = 'plain-values'"));
+            manager.SaveApiQueue(Action(), new ApiQueue { RemotePkId = "body-values", ApiStatusId = 4, RequestObject = JsonSerializer.Serialize(Set("themes", "savedisplaymode", new { DisplayModeName = "Body Values" })) });
+            var bodyQueueId = new DataApiOperationsTests.SqlValue("select ApiQueueId from EllanoIntegrations_ApiQueueItems where RemotePkId = 'body-values'").Text;
+            var fromBody = manager.Set(Action(), new SetApiOptions { DataApiId = manager.GetDataApi(Select(), "ellano_platform_dataapis_executefailedapiqueue").Result.DataApiId, RequestTypeId = 3, Data = Set("", "", new { id = bodyQueueId }).Data });
+            Assert.True(fromBody.Status == ResponseStatus.Success, fromBody.Message);
+            Assert.Equal(3L, TestDb.Scalar("select ApiStatusId from EllanoIntegrations_ApiQueueItems where RemotePkId = 'body-values'"));
 
             var xml = System.IO.Path.Combine(TestDb.Folder, "upload.xml");
             var export = manager.Export(Select(), manager.GetDataApi(Select(), "ellano_platform_dataapis_getmanagers").Result.DataApiId).Result;

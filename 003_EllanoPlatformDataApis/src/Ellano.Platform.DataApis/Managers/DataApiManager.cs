@@ -152,7 +152,7 @@ namespace Ellano.Platform.DataSources.Managers
                         if (queryString != null) value = queryString.Where(a => a.Key.ToString().ToLower() == name.ToString().ToLower()).FirstOrDefault();
                         else if(  dyData != null) value = dyData.Where(a => a.Key.ToString().ToLower() == name.ToString().ToLower()).FirstOrDefault();
 
-                        str = value.Value == null ? null : value.Value.ToString();
+                        str = value.Value?.ToString();
 
                 }
                 var converter = TypeDescriptor.GetConverter(objType);
