@@ -79,7 +79,7 @@ namespace Ellano.Platform.Themes.Managers
                 SelectRequest srequest = new SelectRequest(request.Transaction)
                 {
                     Identity = request.Identity
-                }; var resp = (SelectRequest)srequest;
+                };
                 if (obj.DisplayModes.Count > 0)
                 {
                     foreach (var displayModeObj in obj.DisplayModes)
@@ -100,7 +100,7 @@ namespace Ellano.Platform.Themes.Managers
                 else
                 {
                     entity.__IsNewEntity = false;
-                    entity = _repository.Get<ThemeEntity>(resp, obj.ThemeId);
+                    entity = _repository.Get<ThemeEntity>(srequest, obj.ThemeId);
                     entity.__Id = obj.ThemeId;
                 }
                 entity.LayoutId = obj.LayoutId;
@@ -136,7 +136,7 @@ namespace Ellano.Platform.Themes.Managers
                 SelectRequest srequest = new SelectRequest(request.Transaction)
                 {
                     Identity = request.Identity
-                }; var resp = (SelectRequest)srequest;
+                };
 
                 if (obj.DisplayModeId == 0)
                 {
@@ -147,7 +147,7 @@ namespace Ellano.Platform.Themes.Managers
                 else
                 {
 
-                    entity = _repository.Get<DisplayModeEntity>(resp, obj.DisplayModeId);
+                    entity = _repository.Get<DisplayModeEntity>(srequest, obj.DisplayModeId);
                     entity.__IsNewEntity = false;
                     entity.__Id = obj.DisplayModeId;
                 }
@@ -162,7 +162,7 @@ namespace Ellano.Platform.Themes.Managers
 
                 if (result.Status == ResponseStatus.Success)
                 {
-                    var Display_mode = GetDisplayMode(resp, entity.__Id);
+                    var Display_mode = GetDisplayMode(srequest, entity.__Id);
                     if (req.StartedLocal) request.CommitTransaction();
                     return ActionResponse<DisplayMode>.CreateSuccessResponse("Display Mode Saved Successfuly", Display_mode.Result);
                 }
@@ -185,10 +185,10 @@ namespace Ellano.Platform.Themes.Managers
                 SelectRequest srequest = new SelectRequest(request.Transaction)
                 {
                     Identity = request.Identity
-                }; var resp = (SelectRequest)srequest;
+                };
 
 
-                entity = _repository.Get<DisplayModeEntity>(resp, obj.DisplayModeId);
+                entity = _repository.Get<DisplayModeEntity>(srequest, obj.DisplayModeId);
                 entity.__Id = obj.DisplayModeId;
 
 
@@ -218,7 +218,7 @@ namespace Ellano.Platform.Themes.Managers
                 SelectRequest srequest = new SelectRequest(request.Transaction)
                 {
                     Identity = request.Identity
-                }; var resp = (SelectRequest)srequest;
+                };
 
                 string thumbnail = "";
                 if (obj.BackgroundImageId == 0)
@@ -233,7 +233,7 @@ namespace Ellano.Platform.Themes.Managers
                 else
                 {
 
-                    entity = _repository.Get<BackgroundImageEntity>(resp, obj.BackgroundImageId);
+                    entity = _repository.Get<BackgroundImageEntity>(srequest, obj.BackgroundImageId);
                     entity.__IsNewEntity = false;
                     entity.__Id = obj.BackgroundImageId;
                     thumbnail = entity.Thumbnail;
@@ -246,7 +246,7 @@ namespace Ellano.Platform.Themes.Managers
 
                 if (result.Status == ResponseStatus.Success)
                 {
-                    var background_image = GetBackgroundImageById(resp, entity.__Id);
+                    var background_image = GetBackgroundImageById(srequest, entity.__Id);
                     if (req.StartedLocal) request.CommitTransaction();
                     return ActionResponse<BackgroundImage>.CreateSuccessResponse("Background Image Saved Successfuly", background_image.Result);
                 }
@@ -285,10 +285,10 @@ namespace Ellano.Platform.Themes.Managers
                 SelectRequest srequest = new SelectRequest(request.Transaction)
                 {
                     Identity = request.Identity
-                }; var resp = (SelectRequest)srequest;
+                };
 
 
-                entity = _repository.Get<BackgroundImageEntity>(resp, obj.BackgroundImageId);
+                entity = _repository.Get<BackgroundImageEntity>(srequest, obj.BackgroundImageId);
                 entity.__Id = obj.BackgroundImageId;
                 string thumbnailFilePath = entity.Thumbnail;
                 if (System.IO.File.Exists(thumbnailFilePath))
