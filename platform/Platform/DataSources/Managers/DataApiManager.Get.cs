@@ -9,6 +9,7 @@ using Ellano.Platform.Analytics.Infos;
 using Ellano.Platform.Analytics.Managers;
 using Ellano.Platform.Analytics.Requests;
 using Ellano.Platform.Data;
+using Ellano.Platform.DataSources.Enums;
 using Ellano.Platform.DataSources.Infos;
 using Ellano.Platform.DataSources.Requests;
 using Ellano.Platform.Integrations.Managers;
@@ -54,7 +55,7 @@ namespace Ellano.Platform.DataSources.Managers
                 SelectRequest selectRequest = SelectRequest.FromRequest(request);
                 dataApiRequestOption =
                     (from apiOption in DataApiList.Where((DataApiOptions apiOption) =>
-                            apiOption.GetOptions != null && apiOption.RequestTypeId == 2 &&
+                            apiOption.GetOptions != null && apiOption.RequestTypeId == (int)RequestTypesEnum.Select &&
                             apiOption.TenantId == request.Identity.TenantId).ToList()
                         where apiOption.GetOptions.PackageName == options.PackageName && apiOption.GetOptions.AppName == options.AppName &&
                               apiOption.GetOptions.ModuleName == options.ModuleName && apiOption.GetOptions.MethodName == options.MethodName &&
@@ -148,7 +149,7 @@ namespace Ellano.Platform.DataSources.Managers
                     dataApiLog.StatusCode = 0;
                     dataApiLog.ApiTypeId = dataApi.Result.ApiTypeId;
                     dataApiLog.RequestTypeId = options.RequestTypeId;
-                    if (dataApi.Result.ApiTypeId == 2 && !options.IsIntegration)
+                    if (dataApi.Result.ApiTypeId == (int)ApiType.Integration && !options.IsIntegration)
                     {
                         IIntegratorManager integrationManager = DependencyConfig.Resolve<IIntegratorManager>();
                         ExecuteService useIntegrationService = new ExecuteService
@@ -172,7 +173,7 @@ namespace Ellano.Platform.DataSources.Managers
                     Dictionary<string, object> dataApiAliasNames = (string.IsNullOrEmpty(dataApi.Result.MappingJson)
                         ? null
                         : (JsonSerializer.Deserialize(dataApi.Result.MappingJson, typeof(Dictionary<string, object>)) as Dictionary<string, object>));
-                    if (dataApi.Result.ExecutionTypeId == 1)
+                    if (dataApi.Result.ExecutionTypeId == (int)ExecutionType.Method)
                     {
                         Type targetType = Type.GetType(dataApi.Result.SystemName);
                         object targetClassConstructor = Activator.CreateInstance(targetType);
@@ -213,7 +214,7 @@ namespace Ellano.Platform.DataSources.Managers
                             DataApiList.Add(dataApiOption);
                         }
                     }
-                    else if (dataApi.Result.ExecutionTypeId == 2)
+                    else if (dataApi.Result.ExecutionTypeId == (int)ExecutionType.Report)
                     {
                         string reportViewStaticFilter = string.Empty;
                         if (!string.IsNullOrEmpty(options.StaticFilter))

@@ -393,7 +393,7 @@ namespace Ellano.Platform.DataSources.Managers
                     dynamic data = JsonSerializer.Deserialize<ExpandoObject>(logObj.RequestObject);
                     IDictionary<string, object> paramOptions =String.IsNullOrEmpty(logObj.Parameters)?null: JsonSerializer.Deserialize<IDictionary<string, object>>(logObj.Parameters);
                     
-                        if (logObj.RequestTypeId == 3 || logObj.RequestTypeId == 4 ||logObj.RequestTypeId==5)
+                        if (logObj.RequestTypeId == (int)RequestType.Action || logObj.RequestTypeId == (int)RequestType.Update ||logObj.RequestTypeId==(int)RequestType.Delete)
                         {
                             var setOptions = new SetApiOptions()
                             {

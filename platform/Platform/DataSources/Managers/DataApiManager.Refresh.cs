@@ -129,7 +129,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             IsDefault = true,
                                             HasIdValue = attributes.HasIdValue,
                                             MappingJson = DataFiledMapDic2DB,
-                                            ApiTypeId = 1,
+                                            ApiTypeId = (int)ApiType.Platform,
                                             EnableLog = attributes.EnableLog
                                         };
                                         var responseApiResult = SaveDataApi(request, saveRequest);

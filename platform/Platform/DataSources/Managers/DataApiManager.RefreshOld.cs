@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Text.Json;
 using Ellano.Platform.Data;
 using Ellano.Platform.DataSources.Attributes;
+using Ellano.Platform.DataSources.Enums;
 using Ellano.Platform.DataSources.Infos;
 using Ellano.Platform.DataSources.Requests;
 using Ellano.Platform.Managers;
@@ -91,7 +92,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 {
                                     MethodName = method.Name,
                                     UniqueId = methodUniqueName,
-                                    RequestTypeId = 2,
+                                    RequestTypeId = (int)RequestTypesEnum.Select,
                                     ParamTypes = reqJson,
                                     SystemName = apiType.AssemblyQualifiedName,
                                     RequestJson = reqJson1
@@ -110,7 +111,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             DataApiId = dapiResponse.Result == null ? 0 : dapiResponse.Result.DataApiId,
                                             MethodProviderId = methodProviderResponse.Result.MethodProviderId,
                                             UniqueId = methodUniqueName,
-                                            RequestTypeId = 2,
+                                            RequestTypeId = (int)RequestTypesEnum.Select,
                                             PackageName = attr.PackageName,
                                             ApiName = attr.ApiName,
                                             AppName = attr.AppName,
@@ -124,11 +125,11 @@ namespace Ellano.Platform.DataSources.Managers
                                             ParamName6 = attr.ParamName6 == null ? "" : attr.ParamName6,
                                             ParamName7 = attr.ParamName7 == null ? "" : attr.ParamName7,
                                             ParamName8 = attr.ParamName8 == null ? "" : attr.ParamName8,
-                                            ExecutionTypeId = 1,
+                                            ExecutionTypeId = (int)ExecuteMethodProviderEnum.ExecuteNow,
                                             IsDefault = true,
                                             HasIdValue = attr.HasIdValue,
                                             MappingJson = reqMap,
-                                            ApiTypeId = 1,
+                                            ApiTypeId = (int)ApiType.Platform,
                                             EnableLog = attr.EnableLog
                                         };
 
@@ -225,7 +226,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 {
                                     MethodName = method.Name,
                                     UniqueId = methodUniqueName,
-                                    RequestTypeId = 3,
+                                    RequestTypeId = (int)RequestTypesEnum.Action,
                                     ParamTypes = reqJson,
                                     SystemName = apiType.AssemblyQualifiedName,
                                     RequestJson = reqJson1
@@ -244,7 +245,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             DataApiId = dapiResponse.Result == null ? 0 : dapiResponse.Result.DataApiId,
                                             MethodProviderId = methodProviderResponse.Result.MethodProviderId,
                                             UniqueId = methodUniqueName,
-                                            RequestTypeId = 3,
+                                            RequestTypeId = (int)RequestTypesEnum.Action,
                                             PackageName = attr.PackageName,
                                             ApiName = attr.ApiName,
                                             AppName = attr.AppName,
@@ -259,11 +260,11 @@ namespace Ellano.Platform.DataSources.Managers
                                             ParamName6 = attr.ParamName6 == null ? "" : attr.ParamName6,
                                             ParamName7 = attr.ParamName7 == null ? "" : attr.ParamName7,
                                             ParamName8 = attr.ParamName8 == null ? "" : attr.ParamName8,
-                                            ExecutionTypeId = 1,
+                                            ExecutionTypeId = (int)ExecuteMethodProviderEnum.ExecuteNow,
                                             IsDefault = true,
                                             HasIdValue = attr.HasIdValue,
                                             MappingJson = reqMap,
-                                            ApiTypeId = 1,
+                                            ApiTypeId = (int)ApiType.Platform,
                                             EnableLog = attr.EnableLog
                                         };
 
@@ -348,7 +349,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 {
                                     MethodName = method.Name,
                                     UniqueId = methodUniqueName,
-                                    RequestTypeId = 5,
+                                    RequestTypeId = (int)RequestTypesEnum.Delete,
                                     ParamTypes = reqJson,
                                     SystemName = apiType.AssemblyQualifiedName,
                                     RequestJson = reqJson1
@@ -368,7 +369,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             DataApiId = dapiResponse.Result == null ? 0 : dapiResponse.Result.DataApiId,
                                             MethodProviderId = methodProviderResponse.Result.MethodProviderId,
                                             UniqueId = methodUniqueName,
-                                            RequestTypeId = 5,
+                                            RequestTypeId = (int)RequestTypesEnum.Delete,
                                             PackageName = attr.PackageName,
                                             ApiName = attr.ApiName,
                                             AppName = attr.AppName,
@@ -383,11 +384,11 @@ namespace Ellano.Platform.DataSources.Managers
                                             ParamName6 = attr.ParamName6 == null ? "" : attr.ParamName6,
                                             ParamName7 = attr.ParamName7 == null ? "" : attr.ParamName7,
                                             ParamName8 = attr.ParamName8 == null ? "" : attr.ParamName8,
-                                            ExecutionTypeId = 1,
+                                            ExecutionTypeId = (int)ExecuteMethodProviderEnum.ExecuteNow,
                                             IsDefault = true,
                                             HasIdValue = attr.HasIdValue,
                                             MappingJson = reqMap,
-                                            ApiTypeId = 1,
+                                            ApiTypeId = (int)ApiType.Platform,
                                             EnableLog = attr.EnableLog
                                         };
 

@@ -11,6 +11,7 @@ using Ellano.Data.Expressions;
 using Ellano.Platform.DataSources.Attributes;
 using Ellano.Core.Helpers.AutoComplete;
 using Ellano.Core.Helpers;
+using Ellano.Platform.DataSources.Enums;
 using Ellano.Platform.DataSources.Infos;
 
 namespace Ellano.Platform.DataSources.Managers {
@@ -54,13 +55,13 @@ namespace Ellano.Platform.DataSources.Managers {
             var filter = request.Filter();
             var response = GetDataApi(request, DataApiId);
             if (response.Result != null) {
-                if (response.Result.ExecutionTypeId == 3) {
+                if (response.Result.ExecutionTypeId == (int)ExecutionType.Form) {
                     var resForm = _formManager.GetForm(request, Convert.ToInt64(response.Result.IdValue));
                     if (resForm.Result != null) {
                         response.Result.FormName = resForm.Result.FormName;
                         response.Result.FormUniqueId = resForm.Result.FormUniqueId;
                     }
-                } else if (response.Result.ExecutionTypeId == 2) {
+                } else if (response.Result.ExecutionTypeId == (int)ExecutionType.Report) {
                     var resReport = _piManager.GetReport(request, Convert.ToInt64(response.Result.IdValue));
                     if (resReport.Result != null) {
                         response.Result.ReportName = resReport.Result.ReportName;

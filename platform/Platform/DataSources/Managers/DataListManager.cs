@@ -456,7 +456,7 @@ namespace Ellano.Platform.DataSources.Managers
                     entity.IsFlatTable = dataList.IsFlatTable;
                     var saveRes = _repository.Save(actionRequest, entity);
 
-                    if (dataList.QueryTypeId == 1)
+                    if (dataList.QueryTypeId == (int)QueryType.Builder)
                     {
                         if (dataList.QueryRequest.DocTables.Count > 0)
                         {
@@ -539,7 +539,7 @@ namespace Ellano.Platform.DataSources.Managers
                     }
 
 
-                    if (dataList.DataListTypeId == 4) // Generate Report
+                    if (dataList.DataListTypeId == (int)DataListType.Report) // Generate Report
                     {
                         IReportManager _reportManager = DependencyConfig.Resolve<IReportManager>();
                         var sr = Ellano.Platform.Data.SelectRequest.FromRequest(actionRequest);
@@ -1020,7 +1020,7 @@ namespace Ellano.Platform.DataSources.Managers
 
             if (res.Result != null)
             {
-                if (res.Result.QueryTypeId == 1)
+                if (res.Result.QueryTypeId == (int)QueryType.Builder)
                 {
                     IDocTypeManager _docTypeManager = DependencyConfig.Resolve<IDocTypeManager>();
                     Ellano.Platform.DataSources.Requests.Query queryrequest = new Ellano.Platform.DataSources.Requests.Query();
