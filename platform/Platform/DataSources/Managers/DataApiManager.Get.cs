@@ -51,7 +51,6 @@ namespace Ellano.Platform.DataSources.Managers
             {
                 dynamic requestResult = null;
                 DataApiOptions dataApiRequestOption = null;
-                AppIdentity _identity = ((request.Identity == null) ? new AppIdentity("", 0L) : request.Identity);
                 SelectRequest selectRequest = SelectRequest.FromRequest(request);
                 dataApiRequestOption =
                     (from apiOption in DataApiList.Where((DataApiOptions apiOption) =>
@@ -324,10 +323,9 @@ namespace Ellano.Platform.DataSources.Managers
             }
             finally
             {
-                ActionResponse saveLogResponse = new ActionResponse();
                 if (saveLog)
                 {
-                    saveLogResponse = SaveDataApiLog(getDataApiRequest, dataApiLog);
+                    SaveDataApiLog(getDataApiRequest, dataApiLog);
                 }
             }
         }

@@ -42,7 +42,6 @@ namespace Ellano.Platform.DataSources.Managers
             {
                 dynamic res = null;
                 Infos.DataApiOptions dataApiOptions = null;
-                AppIdentity _identity = request.Identity == null ? new AppIdentity("", 0) : request.Identity;
                 var selectRequest = SelectRequest.FromRequest(request);
                 var formManager = DependencyConfig.Resolve<IFormManager>();
 
@@ -204,8 +203,7 @@ namespace Ellano.Platform.DataSources.Managers
                             StaticFilter = staticFilter
                         };
                         if (String.IsNullOrEmpty(options.ReturnType)) options.ReturnType = "JSONarray";
-                        var responseData = reportManager.GetReportjson(selectRequest, reportViewerRequest.ReportId, reportViewerRequest.StaticFilter, options.ReturnType);
-                        res = responseData;
+                        res = reportManager.GetReportjson(selectRequest, reportViewerRequest.ReportId, reportViewerRequest.StaticFilter, options.ReturnType);
                         return new ActionResponse
                         {
                             Code = string.IsNullOrEmpty(res.Code) ? "0" : res.Code,
@@ -225,7 +223,7 @@ namespace Ellano.Platform.DataSources.Managers
                             var givenVal = options.Data;
                             var compareManager = DependencyConfig.Resolve<IProviderManager>();
                             var resp = compareManager.CompareJson(givenVal, mapping, mappingFields);
-                            if (resp.Status == ResponseStatus.Success) custom = JsonSerializer.Deserialize(resp.Result.ToString(), typeof(ExpandoObject)) as dynamic;
+                            if (resp.Status == ResponseStatus.Success) custom = JsonSerializer.Deserialize(resp.Result.ToString(), typeof(ExpandoObject));
                             else
                             {
                                 log.ResponseObject = JsonSerializer.Serialize(resp);
@@ -274,8 +272,7 @@ namespace Ellano.Platform.DataSources.Managers
             }
             finally
             {
-                var r = new ActionResponse();
-                if (isCustomLog) r = SaveDataApiLog(request, log);
+                if (isCustomLog) SaveDataApiLog(request, log);
             }
         }
     }

@@ -38,7 +38,7 @@ namespace Ellano.Platform.DataSources.Managers
     internal partial class DataApiManager : BaseManager, IDataApiManager
     {
         #region Variables
-        private IReflectionHelper _reflectionHelper = (IReflectionHelper)new ReflectionHelper();
+        private IReflectionHelper _reflectionHelper = new ReflectionHelper();
         private static bool IsAlreadyExecuting = false;
         #endregion
 
@@ -307,9 +307,8 @@ namespace Ellano.Platform.DataSources.Managers
                     int started = 0;
                     Parallel.ForEach(apiQueues.Result, item =>
                     {
-                        var newRequest = new ActionRequest();
-                        newRequest.Identity = request.Identity;
-                        var send_request = newRequest;
+                        var send_request = new ActionRequest();
+                        send_request.Identity = request.Identity;
                         SelectRequest sel = SelectRequest.FromRequest(send_request);
                         ApiQueueEntity obj = new ApiQueueEntity();
                         try

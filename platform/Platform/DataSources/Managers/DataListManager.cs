@@ -242,8 +242,7 @@ namespace Ellano.Platform.DataSources.Managers
         [Ellano.Platform.DataSources.Attributes.ActionMethodAttribute(ApiName = "refresh datalists", AppName = "platform", Description = "Refresh DataList Providers", UniqueName = "ellano_datasources_datalists_refresh", MethodName = "refreshdatalists", ModuleName = "datasources", PackageName = "ellano")]
         public Ellano.Platform.Data.ActionResponse RefreshDataLists(ActionRequest request)
         {
-            IReflectionHelper reflectionHelper = _reflectionhelper;
-            IEnumerable<Type> types = reflectionHelper.FindClassesOfType<Ellano.Platform.DataSources.Providers.IDataListProvider>(true);
+            IEnumerable<Type> types = _reflectionhelper.FindClassesOfType<Ellano.Platform.DataSources.Providers.IDataListProvider>(true);
             foreach (Type type in types)
             {
                 using (RequestTransaction transaction = request.BeginTransaction())
@@ -302,8 +301,7 @@ namespace Ellano.Platform.DataSources.Managers
             try
             {
 
-                IReflectionHelper reflectionHelper = _reflectionhelper;
-                IEnumerable<Type> types = reflectionHelper.FindClassesOfType<Ellano.Platform.DataSources.Providers.IDataSourceProvider>(true);
+                IEnumerable<Type> types = _reflectionhelper.FindClassesOfType<Ellano.Platform.DataSources.Providers.IDataSourceProvider>(true);
                 Ellano.Platform.DataSources.Entities.DataSourceProviderEntity datasourceproviderentity = new Ellano.Platform.DataSources.Entities.DataSourceProviderEntity();
                 Ellano.Platform.Data.ActionResponse<Ellano.Platform.DataSources.Entities.DataSourceProviderEntity> rresponse = new Ellano.Platform.Data.ActionResponse<Ellano.Platform.DataSources.Entities.DataSourceProviderEntity>();
                 using (RequestTransaction transaction = request.BeginTransaction())
