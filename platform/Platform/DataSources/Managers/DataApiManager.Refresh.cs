@@ -56,7 +56,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 Dictionary<string, string> ParamBodyTypes = new Dictionary<string, string>();
                                 Dictionary<string, string> BodyPropertyTypes = new Dictionary<string, string>();
                                 Dictionary<string, string> DataFiledMaps = new Dictionary<string, string>();
-                                var dName = new List<string> { attributes.ParamName1, attributes.ParamName2, attributes.ParamName3, attributes.ParamName4, attributes.ParamName5, attributes.ParamName6, attributes.ParamName7, attributes.ParamName8 };
+                                var paramNames = new List<string> { attributes.ParamName1, attributes.ParamName2, attributes.ParamName3, attributes.ParamName4, attributes.ParamName5, attributes.ParamName6, attributes.ParamName7, attributes.ParamName8 };
                                 int i = 0;
                                 foreach (var param in parameterInfos)
                                 {
@@ -76,8 +76,8 @@ namespace Ellano.Platform.DataSources.Managers
                                         {
                                             if (attributes.HasIdValue == false)
                                             {
-                                                if (!string.IsNullOrEmpty(dName[i]) && param.Name.ToLower() != dName[i].ToLower())
-                                                    DataFiledMaps.Add(param.Name, dName[i]);
+                                                if (!string.IsNullOrEmpty(paramNames[i]) && param.Name.ToLower() != paramNames[i].ToLower())
+                                                    DataFiledMaps.Add(param.Name, paramNames[i]);
                                             }
 
                                             ParamBodyTypes.Add(param.Name, param.ParameterType.FullName + "," + param.ParameterType.Assembly?.ToString());

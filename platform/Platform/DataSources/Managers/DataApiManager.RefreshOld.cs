@@ -78,13 +78,13 @@ namespace Ellano.Platform.DataSources.Managers
                                     }
                                 }
 
-                                var reqJson = JsonSerializer.Serialize(
+                                var paramTypesJson = JsonSerializer.Serialize(
                                     methodParams
                                 );
-                                var reqJson1 = JsonSerializer.Serialize(
+                                var requestJson = JsonSerializer.Serialize(
                                     methodParamRequests
                                 );
-                                var reqMap = JsonSerializer.Serialize(
+                                var mappingJson = JsonSerializer.Serialize(
                                     methodParamRequestMap
                                 );
 
@@ -93,9 +93,9 @@ namespace Ellano.Platform.DataSources.Managers
                                     MethodName = method.Name,
                                     UniqueId = methodUniqueName,
                                     RequestTypeId = (int)RequestTypesEnum.Select,
-                                    ParamTypes = reqJson,
+                                    ParamTypes = paramTypesJson,
                                     SystemName = apiType.AssemblyQualifiedName,
-                                    RequestJson = reqJson1
+                                    RequestJson = requestJson
                                 };
 
                                 var methodProviderResponse = SaveMethodProvider(request, methodProvider);
@@ -128,7 +128,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             ExecutionTypeId = (int)ExecuteMethodProviderEnum.ExecuteNow,
                                             IsDefault = true,
                                             HasIdValue = attr.HasIdValue,
-                                            MappingJson = reqMap,
+                                            MappingJson = mappingJson,
                                             ApiTypeId = (int)ApiType.Platform,
                                             EnableLog = attr.EnableLog
                                         };
@@ -212,13 +212,13 @@ namespace Ellano.Platform.DataSources.Managers
                                     }
                                 }
 
-                                var reqJson = JsonSerializer.Serialize(
+                                var paramTypesJson = JsonSerializer.Serialize(
                                     methodParams
                                 );
-                                var reqJson1 = JsonSerializer.Serialize(
+                                var requestJson = JsonSerializer.Serialize(
                                     methodParamRequests
                                 );
-                                var reqMap = JsonSerializer.Serialize(
+                                var mappingJson = JsonSerializer.Serialize(
                                     methodParamRequestMap
                                 );
 
@@ -227,9 +227,9 @@ namespace Ellano.Platform.DataSources.Managers
                                     MethodName = method.Name,
                                     UniqueId = methodUniqueName,
                                     RequestTypeId = (int)RequestTypesEnum.Action,
-                                    ParamTypes = reqJson,
+                                    ParamTypes = paramTypesJson,
                                     SystemName = apiType.AssemblyQualifiedName,
-                                    RequestJson = reqJson1
+                                    RequestJson = requestJson
                                 };
 
                                 var methodProviderResponse = SaveMethodProvider(request, methodProvider);
@@ -263,7 +263,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             ExecutionTypeId = (int)ExecuteMethodProviderEnum.ExecuteNow,
                                             IsDefault = true,
                                             HasIdValue = attr.HasIdValue,
-                                            MappingJson = reqMap,
+                                            MappingJson = mappingJson,
                                             ApiTypeId = (int)ApiType.Platform,
                                             EnableLog = attr.EnableLog
                                         };
@@ -335,13 +335,13 @@ namespace Ellano.Platform.DataSources.Managers
                                     }
                                 }
 
-                                var reqJson = JsonSerializer.Serialize(
+                                var paramTypesJson = JsonSerializer.Serialize(
                                     methodParams
                                 );
-                                var reqJson1 = JsonSerializer.Serialize(
+                                var requestJson = JsonSerializer.Serialize(
                                     methodParamRequests
                                 );
-                                var reqMap = JsonSerializer.Serialize(
+                                var mappingJson = JsonSerializer.Serialize(
                                     methodParamRequestMap
                                 );
 
@@ -350,9 +350,9 @@ namespace Ellano.Platform.DataSources.Managers
                                     MethodName = method.Name,
                                     UniqueId = methodUniqueName,
                                     RequestTypeId = (int)RequestTypesEnum.Delete,
-                                    ParamTypes = reqJson,
+                                    ParamTypes = paramTypesJson,
                                     SystemName = apiType.AssemblyQualifiedName,
-                                    RequestJson = reqJson1
+                                    RequestJson = requestJson
                                 };
 
                                 var methodProviderResponse = SaveMethodProvider(request, methodProvider);
@@ -387,7 +387,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             ExecutionTypeId = (int)ExecuteMethodProviderEnum.ExecuteNow,
                                             IsDefault = true,
                                             HasIdValue = attr.HasIdValue,
-                                            MappingJson = reqMap,
+                                            MappingJson = mappingJson,
                                             ApiTypeId = (int)ApiType.Platform,
                                             EnableLog = attr.EnableLog
                                         };

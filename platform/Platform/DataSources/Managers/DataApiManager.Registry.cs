@@ -51,7 +51,7 @@ namespace Ellano.Platform.DataSources.Managers {
             Description = "To get dataapiexecutiondata by id", UniqueName = "ellano_platform_dataapis_getdataapiexecutiondata", HasIdValue = true)]
         public SelectResponse<DataApi> GetDataApiExecutionData(SelectRequest request, long DataApiId) {
             var _formManager = Dependency.DependencyConfig.Resolve<Forms.Managers.IFormManager>();
-            var _piManager = Dependency.DependencyConfig.Resolve<Analytics.Managers.IReportManager>();
+            var _reportManager = Dependency.DependencyConfig.Resolve<Analytics.Managers.IReportManager>();
             var filter = request.Filter();
             var response = GetDataApi(request, DataApiId);
             if (response.Result != null) {
@@ -62,7 +62,7 @@ namespace Ellano.Platform.DataSources.Managers {
                         response.Result.FormUniqueId = resForm.Result.FormUniqueId;
                     }
                 } else if (response.Result.ExecutionTypeId == (int)ExecutionType.Report) {
-                    var resReport = _piManager.GetReport(request, Convert.ToInt64(response.Result.IdValue));
+                    var resReport = _reportManager.GetReport(request, Convert.ToInt64(response.Result.IdValue));
                     if (resReport.Result != null) {
                         response.Result.ReportName = resReport.Result.ReportName;
                         response.Result.ReportUniqueId = resReport.Result.UniqueId;

@@ -216,7 +216,7 @@ namespace Ellano.Platform.DataSources.Managers
                     else if (dataApi.Result.ExecutionTypeId == (int)ExecutionType.GenericDML)
                     {
                         dynamic custom = new ExpandoObject();
-                        var idVale = Convert.ToInt64(dataApi.Result.IdValue);
+                        var idValue = Convert.ToInt64(dataApi.Result.IdValue);
                         if (mapping is not null)
                         {
                             var mappingFields = String.IsNullOrEmpty(dataApi.Result.MappingJson) ? null : JsonSerializer.Deserialize(dataApi.Result.MappingJson, typeof(Dictionary<string, object>)) as Dictionary<string, object>;
@@ -232,7 +232,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 return resp;
                             }
                         }
-                        res = formManager.SaveDynForm(request, idVale, custom);
+                        res = formManager.SaveDynForm(request, idValue, custom);
                         isCustomLog = true;
                         log.PkId = res.Result == null ? 0 : res.Result;
                     }
