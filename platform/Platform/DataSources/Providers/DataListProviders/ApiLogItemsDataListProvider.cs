@@ -11,13 +11,13 @@ namespace Ellano.Platform.DataSources.Providers.DataListProviders
     {
         public Package ClassPackage => new Package("Ellano.Platform.DataSources.Providers.DataListProviders.ApiLogItemsDataListProvider, Ellano.Platform.DataSources");
         public string DataListName => "ApiLogItems";
-        public string QueryString => $"{"EllanoDataSources"}_{"ApiLogItems"}";
+        public string QueryString => "EllanoDataSources_ApiLogItems";
         public QueryType QueryType => QueryType.TableName;
         public UniqueKey UniqueKey => DataLists.ApiLogItems;
         public DataListType DataListType => DataListType.List;
-        public string SearchColumns => $"{"ApiName"}";
-        public string ContactColumns => $"{"CreatedBy"}";
-        public string SortBy => $"{"CreatedDate"}";
+        public string SearchColumns => "ApiName";
+        public string ContactColumns => "CreatedBy";
+        public string SortBy => "CreatedDate";
         public string Parameters => null;
         public bool IsStoredProcedure => false;
         public override DataProvider DataSource => DataProvider.Sql;

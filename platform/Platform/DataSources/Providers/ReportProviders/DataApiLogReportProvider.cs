@@ -20,7 +20,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
         public ReportType ReportType => ReportType.Summary;
         public string ReportGroupName => "DataApiLog";
         public string StaticFilter => null;
-        public string SearchColumns => $"{"ApiName"}|{"RemotePkId"}";
+        public string SearchColumns => "ApiName|RemotePkId";
 
         public UniqueKey DataListUniqueKey => DataLists.DataApiLog;
 
