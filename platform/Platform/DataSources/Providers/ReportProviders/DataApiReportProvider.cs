@@ -53,7 +53,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
             {
                 var templateViews = new List<TemplateView>();
 
-                var leadsRowTemplate = new TemplateView
+                var dataApiRowTemplate = new TemplateView
                 {
                     TemplateName = "Data Apis",
                     HeaderText = "<div id = 'layout_list_header' class='font-14 d-none d-md-block'><strong><div class='row'><div class='col-sm-4'>Api Name</div><div class='col-sm-4'>URL</div><div class='col-sm-3'>Type</div></div></strong></div>",
@@ -69,7 +69,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
                     "</a>" +
                     "</li>"
                 };
-                templateViews.Add(leadsRowTemplate);
+                templateViews.Add(dataApiRowTemplate);
                 return templateViews;
             }
         }

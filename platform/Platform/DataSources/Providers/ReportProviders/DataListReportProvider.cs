@@ -45,7 +45,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
             {
                 var templateViews = new List<TemplateView>();
 
-                var attributesTemplate = new TemplateView
+                var dataListTemplate = new TemplateView
                 {
                     TemplateName = "Data List",
                     HeaderText = "<div id='layout_list_header' class='font-14 d-none d-md-block'><strong><div class='row'><div class='col-sm-4'>DataList Name</div><div class='col-sm-2'>Query Type</div></div></strong></div>",
@@ -61,7 +61,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
                     "</li>"
                 };
 
-                templateViews.Add(attributesTemplate);
+                templateViews.Add(dataListTemplate);
 
                 return templateViews;
             }
