@@ -38,7 +38,7 @@ namespace Ellano.Platform.DataSources.Managers
                      methodproviderToSave.ParamTypes = obj.ParamTypes; 
                      methodproviderToSave.SystemName = obj.SystemName; 
                      methodproviderToSave.RequestJson = obj.RequestJson; 
-                     var saveResult = Ellano.Platform.Managers.BaseManager._repository.Save<MethodProviderEntity>(request, methodproviderToSave);
+                     var saveResult = _repository.Save<MethodProviderEntity>(request, methodproviderToSave);
                      if (saveResult.Status == ResponseStatus.Success)
                      {
                         methodproviderToSave = saveResult.Result;
@@ -53,7 +53,7 @@ namespace Ellano.Platform.DataSources.Managers
                catch(Exception ex)
                {
                     if(rt.StartedLocal) request.RollbackTransaction();
-                    return ActionResponse<Ellano.Platform.DataSources.Infos.MethodProvider>.CreateErrorResponse(this.GetErrorCode(this.GetType().Name,MethodBase.GetCurrentMethod().Name,ex.Message.ToString()),ex.Message.ToString());
+                    return ActionResponse<Ellano.Platform.DataSources.Infos.MethodProvider>.CreateErrorResponse(this.GetErrorCode(this.GetType().Name,MethodBase.GetCurrentMethod().Name,ex.Message),ex.Message);
                }
             }
         }

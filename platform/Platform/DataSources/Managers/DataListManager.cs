@@ -399,7 +399,7 @@ namespace Ellano.Platform.DataSources.Managers
             }
             catch (Exception ex)
             {
-                return ActionResponse<DataSourceProvider>.CreateErrorResponse("417", ex.Message.ToString());
+                return ActionResponse<DataSourceProvider>.CreateErrorResponse("417", ex.Message);
             }
             finally { }
 
