@@ -49,7 +49,9 @@ namespace Ellano.Platform.DataSources.Managers
         #endregion
 
         #region CheckInfo > Temp
-        private static List<Infos.DataApiOptions> DataApiList = new List<Infos.DataApiOptions>(); public string checkInfos()
+        private static List<Infos.DataApiOptions> DataApiList = new List<Infos.DataApiOptions>();
+
+        public string checkInfos()
         {
             var _reflectionHelper = DependencyConfig.Resolve<IReflectionHelper>();
             var lstInfos = _reflectionHelper.FindClassesOfType(typeof(IInfo), false);
