@@ -49,6 +49,7 @@ namespace Ellano.Tests
             var failedId = TestDb.Scalar("select count(*) from EllanoIntegrations_ApiQueueItems where ApiStatusId = 4") == 1
                 ? new SqlValue("select ApiQueueId from EllanoIntegrations_ApiQueueItems where ApiStatusId = 4").Text : null;
             Assert.Equal("Failed", manager.ExecuteFailedApiQueue(Action(), failedId).Message);
+            Assert.Equal("Api Queue Not Found", manager.ExecuteFailedApiQueue(Action(), "no-such-queue").Message);
 
             Assert.Equal(ResponseStatus.Success, manager.DeleteApiQueue(Action()).Status);
             Assert.Equal(0, manager.GetApiQueueCountByStatus(Select(), (int)ApiStatus.Completed).TotalRecords);
@@ -110,6 +111,8 @@ namespace Ellano.Tests
             Assert.Equal(ResponseStatus.Success, manager.ExecuteFailedApi(Action(), (string)delete.Result).Status);
             Assert.Equal(0L, TestDb.Scalar("select count(*) from EllanoThemes_Displaymodes where DisplayModeId = " + rerunId));
             Assert.Equal("Api Not Found", manager.ExecuteFailedApi(Action(), "no-such-log").Message);
+            var selectLog = manager.SaveDataApiLog(Action(), new DataApiLog { DataApiId = api.DataApiId, ApiName = "logged select", RequestTypeId = 2, ApiTypeId = 2, RemotePkId = "remote-11", RequestObject = "{}", StatusCode = 2 });
+            Assert.Equal(ResponseStatus.Error, manager.ExecuteFailedApi(Action(), (string)selectLog.Result).Status);
         }
 
         [Fact]

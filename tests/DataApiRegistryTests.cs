@@ -53,6 +53,21 @@ namespace Ellano.Tests
             var response = manager.RefreshDataApis(Action(), "Ellano.NoSuchManager, Ellano.Platform");
             Assert.Equal(ResponseStatus.Error, response.Status);
             Assert.Equal(new[] { "Ellano.NoSuchManager, Ellano.Platform - Not Found" }, response.Errors);
+
+            var broken = manager.RefreshDataApis(Action(), typeof(BrokenManager).AssemblyQualifiedName);
+            Assert.Contains("BrokenManager - Broken - ", broken.Errors.Single());
+            Assert.Contains("parameterless constructor", broken.Errors.Single());
+        }
+
+        public class NoDefaultRequest : Ellano.Platform.Data.BaseRequest
+        {
+            public NoDefaultRequest(int value) { }
+        }
+
+        public class BrokenManager
+        {
+            [Ellano.Platform.DataSources.Attributes.SelectMethod(ApiName = "Broken", PackageName = "tests", AppName = "registry", ModuleName = "broken", MethodName = "broken", UniqueName = "tests_registry_broken")]
+            public SelectResponse Broken(SelectRequest request, NoDefaultRequest body) { return null; }
         }
 
         private static Requests.DataApi Api(string uniqueId, int executionTypeId, string idValue, long installedAppId = 0)
@@ -85,6 +100,7 @@ namespace Ellano.Tests
 
             Assert.Equal(ResponseStatus.Success, manager.Delete(Action(), formApi.DataApiId).Status);
             Assert.Null(manager.GetDataApi(Select(), formApi.DataApiId).Result);
+            Assert.Equal("No Data Found", manager.Delete(Action(), formApi.DataApiId).Message);
         }
 
         [Fact]

@@ -150,6 +150,7 @@ namespace Ellano.Tests
             Assert.Equal("Exported List", manager.GetDataList(Select(), saved.DataListId).Result.DataListName);
             var exported = manager.ExportDataList(Select(), saved.DataListId);
             Assert.Equal("ellano_Exported List", exported.UniqueId.ToString());
+            Assert.Null(manager.ExportDataList(Select(), -1));
             exported.QueryString = "select 2 as two";
             var imported = manager.ImportDataList(Action(), exported).Result;
             Assert.Equal(saved.DataListId, imported.DataListId);

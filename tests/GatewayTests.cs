@@ -134,6 +134,9 @@ namespace Ellano.Tests
             Assert.Equal("DataApi Not Found", manager.Get(Select(), Get("themes", "nosuchmethod")).Message);
             var bad = manager.Get(Select(), Get("datasources", "get", new Dictionary<string, object> { ["providerid"] = "not a number" }));
             Assert.Equal(ResponseStatus.Error, bad.Status);
+            var nothingRun = manager.Get(Select(), new GetApiOptions { DataApiId = SaveApi("gateway_none_api", 0, null) });
+            Assert.Equal(ResponseStatus.Error, nothingRun.Status);
+            Assert.Null(nothingRun.Message);
             Assert.True(TestDb.Scalar("select count(*) from EllanoDataSources_DataApiLog where StatusCode = 2 and ApiName = 'get datasources by providerid'") > 0);
         }
 
@@ -188,6 +191,9 @@ namespace Ellano.Tests
             var report = manager.Set(Action(), new SetApiOptions { DataApiId = SaveApi("gateway_set_report", 2, reportId.ToString(), "Name = '[name]' and Grp = {grp}", requestTypeId: 3),
                 RequestTypeId = 3, Data = new ApiData { ["name"] = "c" }, Parameters = new Dictionary<string, object> { ["grp"] = 1 } });
             Assert.Equal("c", Json((string)report.Result)[0].GetProperty("Name").GetString());
+            var unfiltered = manager.Set(Action(), new SetApiOptions { DataApiId = SaveApi("gateway_set_report_all", 2, reportId.ToString(), requestTypeId: 3),
+                RequestTypeId = 3, Data = new ApiData { ["name"] = null } });
+            Assert.True(Json((string)unfiltered.Result).GetArrayLength() >= 3, unfiltered.Message);
 
             var formId = TestDb.Scalar("select FormId from EllanoForms_Forms where FormUniqueId = 'gateway_form'");
             var dml = SaveApi("gateway_dml", 4, formId.ToString(), mapping: "{\"Name\":\"fullname\",\"Grp\":\"group\"}", requestTypeId: 3);

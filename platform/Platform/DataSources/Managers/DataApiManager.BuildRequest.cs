@@ -74,7 +74,7 @@ namespace Ellano.Platform.DataSources.Managers
                 {
 
                     ExpandoObject requestData = dyData;
-                    if (AliasNames != null)
+                    if (AliasNames != null && dyData != null)
                     {
                         var expObj = new ExpandoObject();
                         foreach(var option in obj.SetOptions.Data){
@@ -114,7 +114,7 @@ namespace Ellano.Platform.DataSources.Managers
                 {
 
                     var paths = GetFilePath(request , obj.SetOptions.FormCollection);
-                    Result.RequestParameters.Add(paths[0]);
+                    Result.RequestParameters.Add(paths.FirstOrDefault());
                     continue;
                 }
 

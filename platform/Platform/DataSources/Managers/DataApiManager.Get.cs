@@ -161,11 +161,11 @@ namespace Ellano.Platform.DataSources.Managers
                         return new SelectResponse
                         {
                             Code = ((requestResult == null || string.IsNullOrEmpty(requestResult.Code)) ? "0" : requestResult.Code),
-                            Message = requestResult.Message,
+                            Message = requestResult?.Message,
                             Result = ((requestResult == null || requestResult.Result == null) ? "" : requestResult.Result.ToString()),
-                            Errors = requestResult.Errors,
-                            Status = requestResult.Status,
-                            TotalRecords = requestResult.TotalRecords
+                            Errors = requestResult?.Errors,
+                            Status = requestResult == null ? ResponseStatus.Failed : requestResult.Status,
+                            TotalRecords = requestResult == null ? 0 : requestResult.TotalRecords
                         };
                     }
 
@@ -233,7 +233,7 @@ namespace Ellano.Platform.DataSources.Managers
                                 IDictionary<string, object> parameters = options.Parameters;
                                 foreach (KeyValuePair<string, object> item in parameters)
                                 {
-                                    reportViewStaticFilter = reportViewStaticFilter.Replace("{" + item.Key + "}", item.Value.ToString());
+                                    reportViewStaticFilter = reportViewStaticFilter.Replace("{" + item.Key + "}", item.Value?.ToString());
                                 }
                             }
                         }
@@ -286,11 +286,11 @@ namespace Ellano.Platform.DataSources.Managers
                 SelectResponse selectResponse = new SelectResponse
                 {
                     Code = ((requestResult == null || string.IsNullOrEmpty(requestResult.Code)) ? "0" : requestResult.Code),
-                    Message = requestResult.Message,
+                    Message = requestResult?.Message,
                     Result = ((requestResult == null || requestResult.Result == null) ? "" : _GetSerializedData(requestResult.Result)),
-                    Errors = requestResult.Errors,
-                    Status = requestResult.Status,
-                    TotalRecords = requestResult.TotalRecords
+                    Errors = requestResult?.Errors,
+                    Status = requestResult == null ? ResponseStatus.Failed : requestResult.Status,
+                    TotalRecords = requestResult == null ? 0 : requestResult.TotalRecords
                 };
                 if (selectResponse.Status == ResponseStatus.Failed)
                 {

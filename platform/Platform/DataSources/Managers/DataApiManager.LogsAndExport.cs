@@ -398,6 +398,7 @@ namespace Ellano.Platform.DataSources.Managers
                             var setOptions = new SetApiOptions()
                             {
                                 DataApiId = logObj.DataApiId,
+                                RequestTypeId = logObj.RequestTypeId,
                                 Data = data,
                                 IdValue = logObj.IdValue,
                                 Parameters = paramOptions,
@@ -419,7 +420,7 @@ namespace Ellano.Platform.DataSources.Managers
                 else
                     return ActionResponse.CreateErrorResponse("Error", "Api Not Found");
                
-                    return null;
+                    return ActionResponse.CreateErrorResponse("417", "Failed");
             }
 		}
         public SelectResponse<Infos.DataApiLog> GetDataApiLog(SelectRequest request,String DataApiLogId)

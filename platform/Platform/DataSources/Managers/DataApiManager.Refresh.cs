@@ -156,7 +156,7 @@ namespace Ellano.Platform.DataSources.Managers
                             }
                             catch (Exception exp)
                             {
-                                failedMethods.Add(type.Name + " - " + item.Name);
+                                failedMethods.Add(type.Name + " - " + item.Name + " - " + exp.Message);
                                 if (transaction.StartedLocal)
                                     request.RollbackTransaction();
                                 continue;

@@ -71,7 +71,7 @@ namespace Ellano.Platform.DataSources.Managers
                                             var props = val.GetType().GetProperties();
                                             foreach (var prop in props)
                                             {
-                                                methodParamRequests.Add(prop.Name, prop.PropertyType.FullName + "," + param.ParameterType.Assembly?.ToString());
+                                                methodParamRequests.Add(prop.Name, prop.PropertyType.FullName + "," + prop.PropertyType.Assembly?.ToString());
                                             }
                                         }
                                         indx++;

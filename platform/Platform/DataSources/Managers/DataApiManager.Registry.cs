@@ -99,6 +99,9 @@ namespace Ellano.Platform.DataSources.Managers {
             using (var trans = request.BeginTransaction()) {
                 var sRequest = SelectRequest.FromRequest(request);
                 var response = GetDataApi(sRequest, Id);
+                if (response.Result == null) {
+                    return ActionResponse.CreateErrorResponse("Error", "No Data Found");
+                }
                 if (response.Result.IsDefault) {
                     return ActionResponse.CreateErrorResponse("1", "Error: It is System generated DataApi");
                 }

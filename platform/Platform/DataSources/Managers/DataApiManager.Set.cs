@@ -181,18 +181,18 @@ namespace Ellano.Platform.DataSources.Managers
                         else
                         {
                             staticFilter = dataApi.Result.StaticFilter;
-                            if (options.Data != null)
+                            if (options.Data != null && staticFilter != null)
                             {
                                 foreach (var item in options.Data)
                                 {
-                                    staticFilter = staticFilter.Replace("[" + item.Key + "]", item.Value.ToString());
+                                    staticFilter = staticFilter.Replace("[" + item.Key + "]", item.Value?.ToString());
                                 }
                             }
-                            if (options.Parameters != null)
+                            if (options.Parameters != null && staticFilter != null)
                             {
                                 foreach (var item in options.Parameters)
                                 {
-                                    staticFilter = staticFilter.Replace("{" + item.Key + "}", item.Value.ToString());
+                                    staticFilter = staticFilter.Replace("{" + item.Key + "}", item.Value?.ToString());
                                 }
                             }
                         }

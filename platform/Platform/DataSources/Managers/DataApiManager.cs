@@ -40,6 +40,7 @@ namespace Ellano.Platform.DataSources.Managers
         #region Variables
         private IReflectionHelper _reflectionHelper = new ReflectionHelper();
         private static bool IsAlreadyExecuting = false;
+        private static readonly object queueLock = new object();
         #endregion
 
         #region Constructor
@@ -277,7 +278,7 @@ namespace Ellano.Platform.DataSources.Managers
                 else
                     return response;
             }
-            return null;
+            return ActionResponse.CreateErrorResponse("417", "Api Queue Not Found");
         }
 
         [ActionMethod(
@@ -299,9 +300,12 @@ namespace Ellano.Platform.DataSources.Managers
         {
             try
             {
-                if (IsAlreadyExecuting)
-                    return;// wait next schedule to complete;
-                IsAlreadyExecuting = true;
+                lock (queueLock)
+                {
+                    if (IsAlreadyExecuting)
+                        return;// wait next schedule to complete;
+                    IsAlreadyExecuting = true;
+                }
                 SelectRequest select = SelectRequest.FromRequest(request);
                 SelectResponse<List<Infos.ApiQueue>> apiQueues = GetApiQueueItems(select);
                 if (apiQueues.Result.Count != 0)
@@ -362,6 +366,7 @@ namespace Ellano.Platform.DataSources.Managers
             catch (Exception)
             {
                 IsAlreadyExecuting = false;
+                throw;
             }
         }
 

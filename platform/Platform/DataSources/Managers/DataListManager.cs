@@ -79,6 +79,8 @@ namespace Ellano.Platform.DataSources.Managers
         public Ellano.Platform.DataSources.Providers.DataList ExportDataList(Ellano.Platform.Data.SelectRequest srequest, long DataListId)
         {
             Ellano.Platform.Data.SelectResponse<Ellano.Platform.DataSources.Infos.DataList> ddl = GetDataList(srequest, DataListId);
+            if (ddl.Result == null)
+                return null;
             Ellano.Platform.DataSources.Providers.DataList dl = new Ellano.Platform.DataSources.Providers.DataList
             {
                 DataListName = ddl.Result.DataListName,
@@ -149,9 +151,9 @@ namespace Ellano.Platform.DataSources.Managers
 
                 return new Ellano.Platform.Data.SelectResponse<List<Option>> { Result = options, TotalRecords = options.Count };
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                return Ellano.Platform.Data.SelectResponse<List<Option>>.CreateErrorResponse("417", ex.ToString());
             }
 
         }

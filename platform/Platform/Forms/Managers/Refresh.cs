@@ -53,7 +53,7 @@ namespace Ellano.Platform.Forms.Managers
                     if (first != null)
                     {
                         var dataOption = first as ActionMethodAttribute;
-                        var finalKey = "select_" + item.AssemblyQualifiedName + "_" + dataOption.ApiName.Replace(" ", "");
+                        var finalKey = "action_" + item.AssemblyQualifiedName + "_" + dataOption.ApiName.Replace(" ", "");
 
                         if (keys.Contains(finalKey))
                         {

@@ -77,7 +77,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
                                         "<input type='hidden' class='hf_ApiStatuId' value='{{ApiStatusId}}'>" +
                                         "<input type='hidden' class='hf_CreatedDate' value='{{createddate}}'>" +
                                         "<input type='hidden' id='hf_VersionGuid' value=''>" +
-                                           "<a href='javascript:;' ' class='text-light-60'>" +
+                                           "<a href='javascript:;' class='text-light-60'>" +
                                                     "<div class='row'>" +
                                                         "<div class='col-sm-2'><span>{{RemotePkId}}</span></div>" +
                                                         "<div class='col-sm-4'><span>{{ResponseStatus}}</span></div>" +

@@ -47,7 +47,7 @@ namespace Ellano.Platform.DataSources.Providers.ReportProviders
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "InnerException", DataType = DataType.Text, SortIndex = 10 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "RefColumnName1", DataType = DataType.Text, SortIndex = 11 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "RefColumnValue1", DataType = DataType.Text, SortIndex = 12 });
-                ReportColumns.Add(new ReportColumn() { ReportColumnName = "Identity", DataType = DataType.Text, SortIndex = 11 });
+                ReportColumns.Add(new ReportColumn() { ReportColumnName = "Identity", DataType = DataType.Text, SortIndex = 35 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "ApiType", DataType = DataType.Text, SortIndex = 13 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "versionguid", DataType = DataType.Text, SortIndex = 14 });
                 ReportColumns.Add(new ReportColumn() { ReportColumnName = "TenantName", DataType = DataType.Text, SortIndex = 15 });
