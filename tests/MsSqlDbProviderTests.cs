@@ -50,6 +50,7 @@ namespace Ellano.Tests
             Assert.Equal(TestDb.TenantDb, DbRegistry.GetConnectionString("nsdb_2"));
             Assert.Contains(TestDb.AdminToken, BaseDbContext.AdminTokens);
             Assert.Contains("token-two", BaseDbContext.AdminTokens);
+            Assert.Contains("database 777", Assert.Throws<System.InvalidOperationException>(() => context.BeginTransaction("777")).Message);
         }
 
         [Fact]

@@ -264,6 +264,8 @@ namespace Ellano.Data.DbProviders.MsSqlDbProvider {
             if (!string.IsNullOrEmpty(connectionString)) {
                 connection = new SqlConnection(connectionString);
             }
+            else
+                throw new InvalidOperationException("No connection string is registered for database " + databaseId);
 
             return connection;
         }
