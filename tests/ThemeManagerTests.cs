@@ -101,6 +101,10 @@ namespace Ellano.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
             Assert.Equal(path, manager.SaveBackgroundImage(Action(), new Requests.BackgroundImage { BackgroundImageId = saved.Result.BackgroundImageId }).Result.Thumbnail);
 
+            TestDb.Run(TestDb.TenantDb, "create trigger KeptImage before delete on EllanoThemes_BackgroundImages begin select raise(abort, 'kept'); end");
+            Assert.Equal(ResponseStatus.Error, manager.DeleteBackgroundImage(Action(), new Requests.BackgroundImage { BackgroundImageId = saved.Result.BackgroundImageId }).Status);
+            TestDb.Run(TestDb.TenantDb, "drop trigger KeptImage");
+            Assert.True(File.Exists(path));
             var deleted = manager.DeleteBackgroundImage(Action(), new Requests.BackgroundImage { BackgroundImageId = saved.Result.BackgroundImageId });
             Assert.Equal(ResponseStatus.Success, deleted.Status);
             Assert.False(File.Exists(path));

@@ -291,13 +291,13 @@ namespace Ellano.Platform.Themes.Managers
                 entity = _repository.Get<BackgroundImageEntity>(srequest, obj.BackgroundImageId);
                 entity.__Id = obj.BackgroundImageId;
                 string thumbnailFilePath = entity.Thumbnail;
-                if (System.IO.File.Exists(thumbnailFilePath))
-                        System.IO.File.Delete(thumbnailFilePath);
 
 
                 var result = _repository.Delete<BackgroundImageEntity>(request, entity.BackgroundImageId);
                 if (result.Status == ResponseStatus.Success)
                 {
+                    if (System.IO.File.Exists(thumbnailFilePath))
+                        System.IO.File.Delete(thumbnailFilePath);
                     if (req.StartedLocal) request.CommitTransaction();
                     return ActionResponse<BackgroundImage>.CreateSuccessResponse("Background Image Deleted Successfuly", null);
                 }
