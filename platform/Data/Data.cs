@@ -140,7 +140,7 @@ namespace Ellano.Data
             using (var reader = command.ExecuteReader())
             {
                 while (reader.Read())
-                    result.Add(reader.IsDBNull(0) ? default(T) : (T)Convert.ChangeType(reader.GetValue(0), typeof(T)));
+                    result.Add(reader.IsDBNull(0) ? default(T) : (T)Convert.ChangeType(reader.GetValue(0), Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)));
             }
             return result;
         }
